@@ -1,7 +1,6 @@
 // Stand-in for CarouselView.FormsPlugin's CarouselViewControl: shows the view at Position among ItemsSource.
 using System;
 using System.Collections;
-using System.Windows.Input;
 using Xamarin.Forms;
 
 namespace CarouselView.FormsPlugin.Abstractions
@@ -21,9 +20,6 @@ namespace CarouselView.FormsPlugin.Abstractions
             BindableProperty.Create(nameof(Position), typeof(int), typeof(CarouselViewControl), 0, BindingMode.TwoWay,
                 propertyChanged: (b, o, n) => ((CarouselViewControl)b).PosicaoMudou((int)n),
                 coerceValue: (b, v) => ((CarouselViewControl)b).ItemsSource is IList l ? Math.Max(0, Math.Min((int)v, l.Count - 1)) : v);
-
-        public static readonly BindableProperty PositionSelectedCommandProperty =
-            BindableProperty.Create(nameof(PositionSelectedCommand), typeof(ICommand), typeof(CarouselViewControl));
 
         public event EventHandler<PositionSelectedEventArgs> PositionSelected;
         public event EventHandler<ScrolledEventArgs> Scrolled;
@@ -50,12 +46,6 @@ namespace CarouselView.FormsPlugin.Abstractions
             set => SetValue(PositionProperty, value);
         }
 
-        public ICommand PositionSelectedCommand
-        {
-            get => (ICommand)GetValue(PositionSelectedCommandProperty);
-            set => SetValue(PositionSelectedCommandProperty, value);
-        }
-
         void Mostrar() => Content = ItemsSource != null && Position < ItemsSource.Count ? ItemsSource[Position] as View : null;
 
         void PosicaoMudou(int posicao)
@@ -63,8 +53,6 @@ namespace CarouselView.FormsPlugin.Abstractions
             Mostrar();
             Scrolled?.Invoke(this, new ScrolledEventArgs(posicao * Math.Max(0, Width), 0));
             PositionSelected?.Invoke(this, new PositionSelectedEventArgs { NewValue = posicao });
-            if (PositionSelectedCommand?.CanExecute(posicao) == true)
-                PositionSelectedCommand.Execute(posicao);
         }
     }
 }

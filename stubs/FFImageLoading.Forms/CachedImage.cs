@@ -17,7 +17,6 @@ namespace FFImageLoading.Forms
             set => SetValue(DownsampleToViewSizeProperty, value);
         }
 
-        [TypeConverter(typeof(ImageSourceConverter))]
         public ImageSource LoadingPlaceholder
         {
             get => (ImageSource)GetValue(LoadingPlaceholderProperty);
