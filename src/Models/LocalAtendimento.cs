@@ -1,0 +1,6 @@
+namespace QuabeRio.Models
+{
+    public class LocalAtendimento
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace QuabeRio.Models
+{
+    public class Operacao
+    {
+        public bool sucesso { get; set; }
+    }
+}

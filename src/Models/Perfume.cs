@@ -1,0 +1,7 @@
+namespace QuabeRio.Models
+{
+    public class Perfume
+    {
+        public string Nome { get; set; }
+    }
+}
