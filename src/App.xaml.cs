@@ -1,10 +1,8 @@
 using System;
 using Jarvis.Connections.Http;
 using QuabeRio.Helpers;
-using QuabeRio.Services.Apis.Usuarios.Login;
 using QuabeRio.Utils;
 using QuabeRio.Views.Outros;
-using QuabeRio.Views.Produtos;
 using QuabeRio.Views.Usuarios;
 using Plugin.LatestVersion;
 using Xamarin.Forms;

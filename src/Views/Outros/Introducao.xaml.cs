@@ -30,9 +30,10 @@ namespace QuabeRio.Views.Outros
 
         }
 
-        void ButtonLogin_Clicked(object sender, EventArgs e)
+        async void ButtonLogin_Clicked(object sender, EventArgs e)
         {
-
+            await Navigation.PushAsync(new Usuarios.Login());
+            Navigation.RemovePage(this);
         }
 
 

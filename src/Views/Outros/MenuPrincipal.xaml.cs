@@ -74,6 +74,12 @@ namespace QuabeRio.Views.Outros
             },
             new Menu()
             {
+                Id = 5,
+                Url = "imagem_agenda",
+                Nome = "Minha agenda",
+            },
+            new Menu()
+            {
                 Id = 6,
                 Url = "imagem_pagamento",
                 Nome = "Meus Cartões",
@@ -156,7 +162,7 @@ namespace QuabeRio.Views.Outros
                 return;
             }
 
-            // Ids match the menu list above; there is no item with Id 5, so that case is absent.
+            // Ids match the menu list above.
             switch (menu.Id)
             {
                 case 0:
@@ -218,6 +224,10 @@ namespace QuabeRio.Views.Outros
 
                             break;
                     }
+                    break;
+
+                case 5:
+                    await Navigation.PushAsync(new AgendaCliente(usuario));
                     break;
 
                 case 6:

@@ -9,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using FFImageLoading;
 
 namespace QuabeRio.Views.Pets
 {

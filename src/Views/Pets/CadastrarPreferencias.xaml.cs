@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Jarvis.Connections.Http;
 using QuabeRio.Models;
-using QuabeRio.Views.Login;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using Jarvis.Components.Xamarin.Forms.Events;
 using Jarvis.Utils;
 using QuabeRio.Enums;
 using QuabeRio.Models;
