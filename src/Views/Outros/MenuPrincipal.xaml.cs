@@ -192,7 +192,7 @@ namespace QuabeRio.Views.Outros
                     break;
 
                 case 2:
-                    await Navigation.PushAsync(new Reagendamento(usuario));
+                    await Navigation.PushAsync(new Servicos.Reagendamento(usuario));
                     break;
 
                 case 3:
