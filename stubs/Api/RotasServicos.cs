@@ -45,7 +45,7 @@ namespace Api
                 if (itens.Any(i => i.Servico == null || i.Pet == null || i.Datas.Count != i.Servico.Quantidade
                         || i.Datas.Any(x => !(x > DateTime.Now) || !Dados.DiaAtendido(i.Servico.Semana, x.Value) || !d.Livre(x.Value, i.Servico.Semana.Periodo))))
                     return J(RespostaPedido.ERRO);
-                var cartao = d.Cartoes.FirstOrDefault(x => x.Id == pedido.CartaoPagarMeId && x.UsuarioId == eu.Id);
+                var cartao = pedido.TipoPagamento == (int)TipoPagamento.Cartão ? d.Cartoes.FirstOrDefault(x => x.Id == pedido.CartaoPagarMeId && x.UsuarioId == eu.Id) : null;
                 if (pedido.TipoPagamento == (int)TipoPagamento.Cartão && cartao == null) return J(RespostaPedido.ERRO);
 
                 // O desconto vem do cupom guardado, só se ele puder ser usado por este cliente

@@ -8,10 +8,10 @@ namespace Api
 
         public static async Task<WebApplication> IniciarAsync(int porta = 0)
         {
-            var builder = WebApplication.CreateBuilder();
-            builder.Logging.ClearProviders();
-            builder.WebHost.UseUrls($"http://127.0.0.1:{porta}");
-            builder.Services.AddSingleton(new Dados());
+            // Sem configuração de arquivos nem logs: só Kestrel e rotas
+            var builder = WebApplication.CreateEmptyBuilder(new WebApplicationOptions());
+            builder.WebHost.UseKestrelCore().UseUrls($"http://127.0.0.1:{porta}");
+            builder.Services.AddRoutingCore().AddSingleton(new Dados());
             var app = builder.Build();
             // Uma requisição por vez sobre os dados em memória
             app.Use(async (c, proximo) =>
