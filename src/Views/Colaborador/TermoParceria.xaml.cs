@@ -65,7 +65,7 @@ namespace QuabeRio.Views.Colaborador {
 
             await Navigation.PushAsync(new MenuColaborador(usuario));
 
-            foreach (var page in Navigation.NavigationStack.ToList()) {
+            foreach (var page in Navigation.NavigationStack.Take(Navigation.NavigationStack.Count - 1).ToList()) {
                 Navigation.RemovePage(page);
             }
         }

@@ -217,7 +217,7 @@ namespace QuabeRio.Views.Usuarios
 
                     await Navigation.PushAsync(new LoginAutomatico(Settings.Email, Settings.Senha));
 
-                    foreach (var page in Navigation.NavigationStack.ToList())
+                    foreach (var page in Navigation.NavigationStack.Take(Navigation.NavigationStack.Count - 1).ToList())
                     {
                         Navigation.RemovePage(page);
                     }

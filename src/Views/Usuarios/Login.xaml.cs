@@ -86,8 +86,8 @@ namespace QuabeRio.Views.Usuarios
                 return;
             }
 
-            // Remove todas as telas das pilha
-            foreach (Page i in Navigation.NavigationStack.ToList()) {
+            // Remove todas as telas das pilha, menos a atual (a raiz não pode ser removida)
+            foreach (Page i in Navigation.NavigationStack.Take(Navigation.NavigationStack.Count - 1).ToList()) {
                 Navigation.RemovePage(i);
             }
 	      } else {

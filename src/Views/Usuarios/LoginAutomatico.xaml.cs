@@ -62,7 +62,7 @@ namespace QuabeRio.Views.Usuarios
                 }
                 // ToList copies the stack first, because removing pages while enumerating the live
                 // NavigationStack would change the collection during the loop.
-                foreach (Page page in Navigation.NavigationStack.ToList())
+                foreach (Page page in Navigation.NavigationStack.Take(Navigation.NavigationStack.Count - 1).ToList())
                 {
                     Navigation.RemovePage(page);
                 }
