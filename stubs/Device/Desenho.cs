@@ -100,7 +100,7 @@ namespace Aparelho
         {
             if (e == null || !Visivel(e)) return;
             var recuo = new string(' ', 2 * n);
-            void Linha(string texto) { if (!string.IsNullOrEmpty(texto)) s.Add(recuo + texto); }
+            void Linha(string texto) { if (!string.IsNullOrEmpty(texto)) s.AddRange(texto.Split('\n').Select(x => recuo + x.TrimEnd('\r'))); }
             switch (e)
             {
                 case Label l: Linha(l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(x => x.Text)) : l.Text); return;
@@ -124,7 +124,7 @@ namespace Aparelho
                     foreach (var (_, _, celula) in Linhas(l))
                     {
                         var linha = new List<string>();
-                        if (celula is ViewCell vc) Desenhar(vc.View, n + 1, linha);
+                        if (celula is ViewCell vc) Desenhar(vc.View, n, linha);
                         else if (celula is TextCell tc) linha.Add(recuo + "  " + tc.Text + (string.IsNullOrEmpty(tc.Detail) ? "" : " - " + tc.Detail));
                         s.Add(recuo + $"{++k}. " + (linha.Count > 0 ? linha[0].TrimStart() : ""));
                         s.AddRange(linha.Skip(1));
@@ -135,9 +135,10 @@ namespace Aparelho
             if (Marcavel(e, out var texto, out var marcado)) { Linha((marcado ? "[x] " : "[ ] ") + texto); return; }
             if (e is Layout)
             {
-                var filhos = Filhos(e).Where(Visivel).ToList();
+                // Um nível a mais só quando mais de um filho mostra algo.
+                var partes = Filhos(e).Select(f => { var p = new List<string>(); Desenhar(f, n + 1, p); return p; }).Where(p => p.Count > 0).ToList();
                 var antes = s.Count;
-                foreach (var f in filhos) Desenhar(f, filhos.Count > 1 ? n + 1 : n, s);
+                foreach (var p in partes) s.AddRange(partes.Count > 1 ? p : p.Select(x => x.Substring(2)));
                 if (s.Count == antes && e is Frame fr && fr.BackgroundColor != Color.Default) Linha("{" + Cor(fr.BackgroundColor) + "}");
                 return;
             }
