@@ -126,6 +126,9 @@ namespace Aparelho
                         var linha = new List<string>();
                         if (celula is ViewCell vc) Desenhar(vc.View, n, linha);
                         else if (celula is TextCell tc) linha.Add(recuo + "  " + tc.Text + (string.IsNullOrEmpty(tc.Detail) ? "" : " - " + tc.Detail));
+                        // Uma linha curta fica numa linha só.
+                        var junta = string.Join(" ", linha.Select(x => x.Trim()));
+                        if (junta.Length <= 72) linha = new List<string> { junta };
                         s.Add(recuo + $"{++k}. " + (linha.Count > 0 ? linha[0].TrimStart() : ""));
                         s.AddRange(linha.Skip(1));
                     }
@@ -173,7 +176,8 @@ namespace Aparelho
             if (achado != null) return achado;
             Element porNome = null;
             try { porNome = camada.FindByName<Element>(nome); } catch (Exception) { }
-            return porNome == null ? null : visiveis.FirstOrDefault(e => e == porNome || Sob(e, porNome));
+            return porNome != null ? visiveis.FirstOrDefault(e => e == porNome || Sob(e, porNome))
+                : visiveis.FirstOrDefault(e => Contem(rotulo(e), nome));
         }
 
         string Preencher(string resto)

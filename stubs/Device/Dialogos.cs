@@ -70,7 +70,9 @@ namespace Aparelho
             for (var i = Abertos.Count - 1; i >= 0; i--)
             {
                 var d = Abertos[i];
-                if (!d.Responder(texto)) continue;
+                var botao = d.Botoes.FirstOrDefault(b => string.Equals(b, texto, StringComparison.OrdinalIgnoreCase))
+                    ?? d.Botoes.FirstOrDefault(b => b.Contains(texto, StringComparison.OrdinalIgnoreCase)) ?? texto;
+                if (!d.Responder(botao)) continue;
                 Abertos.Remove(d);
                 return true;
             }
