@@ -46,7 +46,7 @@ namespace Aparelho
         static IEnumerable<Element> Filhos(Element e) => e switch
         {
             ContentPage p => new[] { p.Content },
-            ListView l => Linhas(l).Select(c => (c.Celula as ViewCell)?.View),
+            ListView l => new[] { l.Header as View }.Concat(Linhas(l).Select(c => (c.Celula as ViewCell)?.View)).Concat(new[] { l.Footer as View }),
             Layout l => ((ILayoutController)l).Children,
             _ => Enumerable.Empty<Element>(),
         };
@@ -225,6 +225,7 @@ namespace Aparelho
                         foreach (var g in span.GestureRecognizers.OfType<TapGestureRecognizer>())
                             yield return (span.Text, l, () => g.SendTapped(l));
                 if (v is CheckBox c) yield return (Texto(c), c, () => c.IsChecked = !c.IsChecked);
+                if (v is Switch w) yield return (Texto(w), w, () => w.IsToggled = !w.IsToggled);
             }
             if (popups.PopupStack.Count == 0)
                 foreach (var t in Visiveis().SelectMany(p => p.ToolbarItems))
