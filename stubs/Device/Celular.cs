@@ -9,7 +9,6 @@ using Acr.UserDialogs;
 using Api;
 using Jarvis.Connections.Http;
 using Microsoft.AspNetCore.Builder;
-using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

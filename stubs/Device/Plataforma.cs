@@ -167,14 +167,14 @@ namespace Aparelho
     class Relogio : Ticker
     {
         readonly Laco laco;
-        bool ligado;
+        int vez;
         public Relogio(Laco laco) { this.laco = laco; }
         protected override void EnableTimer()
         {
-            ligado = true;
-            laco.Temporizador(TimeSpan.FromMilliseconds(16), () => { if (ligado) SendSignals(); return ligado; });
+            var esta = ++vez;
+            laco.Temporizador(TimeSpan.FromMilliseconds(16), () => { if (esta == vez) SendSignals(); return esta == vez; });
         }
-        protected override void DisableTimer() => ligado = false;
+        protected override void DisableTimer() => vez++;
     }
 
     class Info : DeviceInfo
