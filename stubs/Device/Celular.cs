@@ -25,6 +25,7 @@ namespace Aparelho
         readonly string urlAntes = Environment.GetEnvironmentVariable("API_URL");
         readonly WebApplication api;
         readonly HashSet<NavigationPage> navegacoes = new HashSet<NavigationPage>();
+        readonly HashSet<ScrollView> rolagens = new HashSet<ScrollView>();
         Application app;
         List<Page> mostradas = new List<Page>();
         bool sincronizando, deNovo, dormindo;
@@ -160,10 +161,17 @@ namespace Aparelho
                         }
                     }
                     foreach (var p in saindo) p.SendDisappearing();
-                    foreach (var p in entrando) p.SendAppearing();
+                    foreach (var p in entrando) { Rolagens(p); p.SendAppearing(); }
                 } while (deNovo);
             }
             finally { sincronizando = false; }
+        }
+
+        /// <summary>Sem renderizador, a rolagem pedida termina na hora (ScrollToAsync espera o fim dela).</summary>
+        void Rolagens(Element e)
+        {
+            if (e is ScrollView sv && rolagens.Add(sv)) sv.ScrollToRequested += (s, a) => ((IScrollViewController)s).SendScrollFinished();
+            foreach (var f in Filhos(e).Where(f => f != null).ToList()) Rolagens(f);
         }
 
         public void Dispose()
