@@ -142,7 +142,7 @@ namespace Aparelho
                 var partes = Filhos(e).Select(f => { var p = new List<string>(); Desenhar(f, n + 1, p); return p; }).Where(p => p.Count > 0).ToList();
                 var antes = s.Count;
                 foreach (var p in partes) s.AddRange(partes.Count > 1 ? p : p.Select(x => x.Substring(2)));
-                if (s.Count == antes && e is Frame fr && fr.BackgroundColor != Color.Default) Linha("{" + Cor(fr.BackgroundColor) + "}");
+                if (s.Count == antes && e is ContentView fr && fr.BackgroundColor != Color.Default) Linha("{" + Cor(fr.BackgroundColor) + "}");
                 return;
             }
             if (e is ContentPage pg) { Desenhar(pg.Content, n, s); return; }
