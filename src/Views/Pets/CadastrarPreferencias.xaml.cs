@@ -154,8 +154,8 @@ namespace QuabeRio.Views.Pets
                 pickerBanho.SelectedItem = pet.PreferenciaPet.PeriodoBanho;
                 pickerLocalBanho.SelectedItem = pet.PreferenciaPet.LocalBanho;
                 pickerTosa.SelectedItem = pet.PreferenciaPet.PeriodoTosa;
-                viewCor.BackgroundColor = Color.FromHex(pet.PreferenciaPet.CorAcessorio);
-                cor = pet.PreferenciaPet.CorAcessorio;
+                viewCor.BackgroundColor = Color.FromHex(pet.PreferenciaPet.CorAcessorio ?? cor);
+                cor = pet.PreferenciaPet.CorAcessorio ?? cor;
                 textObservacoes.Text = pet.PreferenciaPet.Observacao;
                 // The checkbox is ticked for any stored colour except the COR_SEM_PREFERENCIA
                 // sentinel; its Checked and Unchecked bindings in the XAML show the palette or the
