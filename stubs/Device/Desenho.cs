@@ -109,6 +109,8 @@ namespace Aparelho
                 case Picker p:
                     Linha($"<{p.Title}>: " + (p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : "")
                         + "  opções: " + string.Join(" | ", p.Items));
+                    // O aviso de um Picker com validação (AlertIsVisible/AlertText), como o de um Entry.
+                    if (p.GetType().GetProperty("AlertIsVisible")?.GetValue(p) is true) Linha(p.GetType().GetProperty("AlertText")?.GetValue(p) as string);
                     return;
                 case DatePicker d: Linha($"<data>: {d.Date:dd/MM/yyyy}"); return;
                 case TimePicker t: Linha($"<hora>: {t.Time:hh\\:mm}"); return;
