@@ -108,7 +108,7 @@ namespace Aparelho
                 case InputView i: Linha($"[{i.Placeholder}] " + (i is Entry { IsPassword: true } ? new string('*', i.Text?.Length ?? 0) : i.Text)); return;
                 case Picker p:
                     Linha($"<{p.Title}>: " + (p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : "")
-                        + "  opções: " + string.Join(" | ", p.Items));
+                        + "  opções: " + string.Join(" | ", p.Items) + (p.IsEnabled ? "" : "  desabilitado"));
                     // O aviso de um Picker com validação (AlertIsVisible/AlertText), como o de um Entry.
                     if (p.GetType().GetProperty("AlertIsVisible")?.GetValue(p) is true) Linha(p.GetType().GetProperty("AlertText")?.GetValue(p) as string);
                     return;
