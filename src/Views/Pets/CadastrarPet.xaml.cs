@@ -69,11 +69,11 @@ namespace QuabeRio.Views.Pets
                     {
                         if (pet.Genero == "M")
                         {
-                            pickerGenero.SelectedIndex = pickerGenero.Items.IndexOf("M");
+                            pickerGenero.SelectedIndex = pickerGenero.Items.IndexOf("Macho");
                         }
                         else
                         {
-                            pickerGenero.SelectedIndex = pickerGenero.Items.IndexOf("F");
+                            pickerGenero.SelectedIndex = pickerGenero.Items.IndexOf("Fêmea");
                         }
                     }
 
@@ -173,7 +173,7 @@ namespace QuabeRio.Views.Pets
                         RacaNome = ((Raca)pickerRaca.SelectedItem).RacaNome,
                         Alergia = textAlergia.IsVisible ? textAlergia.Text : pickerAlergia.SelectedText,
                         Agressivo = checkPetAgressivo.Checked ? 1 : 0,
-                        Enquadramento = string.IsNullOrEmpty(((Raca)pickerRaca.SelectedItem).TamanhoPelo2) || ((Raca)pickerRaca.SelectedItem).Enquadramento2 == -1 ? ((Raca)pickerRaca.SelectedItem).Enquadramento : ((dynamic)pickerTamanhoPelo.SelectedItem).enquadramento,
+                        Enquadramento = pet.Enquadramento,
                         ReferenciaId = this.usuario.ReferenciaId,
                         UsuarioId = this.usuario.Id,
                         RacaId = ((Raca)pickerRaca.SelectedItem).Id,
