@@ -391,6 +391,8 @@ namespace QuabeRio.Views.Servicos
                 // chosen day and cannot be booked for the current day.
                 if (servico.TipoServico == 3)
                 {
+                    UserDialogs.Instance.HideLoading();
+
                     var agendar = new DateTime(data.Year, data.Month, data.Day, 8, 0, 0, DateTimeKind.Utc);
 
                     if (agendar.DayOfYear == DateTime.Now.DayOfYear)
