@@ -108,7 +108,9 @@ namespace Aparelho
                 case InputView i: Linha($"[{i.Placeholder}] " + (i is Entry { IsPassword: true } ? new string('*', i.Text?.Length ?? 0) : i.Text)); return;
                 case Picker p:
                     Linha($"<{p.Title}>: " + (p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : "")
-                        + "  opções: " + string.Join(" | ", p.Items));
+                        + "  opções: " + string.Join(" | ", p.Items) + (p.IsEnabled ? "" : "  desabilitado"));
+                    // O aviso de um Picker com validação (AlertIsVisible/AlertText), como o de um Entry.
+                    if (p.GetType().GetProperty("AlertIsVisible")?.GetValue(p) is true) Linha(p.GetType().GetProperty("AlertText")?.GetValue(p) as string);
                     return;
                 case DatePicker d: Linha($"<data>: {d.Date:dd/MM/yyyy}"); return;
                 case TimePicker t: Linha($"<hora>: {t.Time:hh\\:mm}"); return;
@@ -142,7 +144,7 @@ namespace Aparelho
                 var partes = Filhos(e).Select(f => { var p = new List<string>(); Desenhar(f, n + 1, p); return p; }).Where(p => p.Count > 0).ToList();
                 var antes = s.Count;
                 foreach (var p in partes) s.AddRange(partes.Count > 1 ? p : p.Select(x => x.Substring(2)));
-                if (s.Count == antes && e is Frame fr && fr.BackgroundColor != Color.Default) Linha("{" + Cor(fr.BackgroundColor) + "}");
+                if (s.Count == antes && e is ContentView fr && fr.BackgroundColor != Color.Default) Linha("{" + Cor(fr.BackgroundColor) + "}");
                 return;
             }
             if (e is ContentPage pg) { Desenhar(pg.Content, n, s); return; }
