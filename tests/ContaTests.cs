@@ -228,7 +228,7 @@ namespace Tests
             tela = Rodar(c, "fill Data de nascimento = 28022000", "tap FINALIZAR CADASTRO");
             Assert.Equal(4, Regex.Matches(tela, "Este campo é obrigatório").Count);
             tela = Rodar(c, "fill CEP = 20040020", "tap Cadastrar PET", "tap FINALIZAR CADASTRO");
-            Assert.Equal(2, Regex.Matches(tela, "Este campo é obrigatório").Count);
+            Assert.Equal(7, Regex.Matches(tela, "Este campo é obrigatório").Count);
             Assert.Contains("[Nome] Novo Cliente", tela);
         }
 
