@@ -78,7 +78,7 @@ namespace Tests
             Assert.Contains("== Serviços ==", tela);
             Assert.Contains("Banho e pacotes de banho", tela);
             Assert.Contains("O dia todo com a gente", tela);
-            Assert.Contains("Banho para cães de porte grande R$ 100.00", s.Tela("item 1"));
+            Assert.Contains("Banho para cães de porte grande R$ 100,00", s.Tela("item 1"));
         }
 
         [Fact]
@@ -170,7 +170,7 @@ namespace Tests
             Assert.Contains("== Carrinho de compras ==", tela);
             Assert.Contains("Banho", tela);
             Assert.Contains("VALOR A PAGAR:", tela);
-            Assert.Contains("R$ 100.00", tela);
+            Assert.Contains("R$ 100,00", tela);
         }
 
         [Fact]
@@ -258,25 +258,25 @@ namespace Tests
         {
             using var s = new Sessao();
             var tela = s.Tela("item 1", "item 1", "item 3", "item 1", "item 1", "answer " + D(Dia(2)), "tap ADICIONAR");
-            Assert.Contains("opções: 1x de R$ 160.00 | 2x de R$ 80.00 | 3x de R$ 53.33", tela);
+            Assert.Contains("opções: 1x de R$ 160,00 | 2x de R$ 80,00 | 3x de R$ 53,33", tela);
 
             Assert.Contains("Informe o código do cupom.", s.Tela("tap VALIDAR CUPOM"));
             foreach (var (codigo, mensagem) in new[] { ("NENHUM", "Este cupom não existe."), ("INVALIDO", "Cupom inválido."), ("VENCIDO", "Cupom vencido."), ("ESGOTADO", "Cupom esgotado."), ("EXCLUSIVO", "Cupom exclusivo.") })
                 Assert.Contains(mensagem, s.Tela("answer OK", "fill cupom = " + codigo, "tap VALIDAR CUPOM"));
 
             tela = s.Tela("answer OK", "fill cupom = DESC10", "tap VALIDAR CUPOM");
-            Assert.Contains("R$ 16.00", tela);
-            Assert.Contains("opções: 1x de R$ 144.00 | 2x de R$ 72.00", tela);
+            Assert.Contains("R$ 16,00", tela);
+            Assert.Contains("opções: 1x de R$ 144,00 | 2x de R$ 72,00", tela);
             Assert.DoesNotContain("3x", tela);
 
             tela = s.Tela("fill cupom = MENOS20", "tap VALIDAR CUPOM");
-            Assert.Contains("R$ 20.00", tela);
-            Assert.Contains("R$ 140.00", tela);
+            Assert.Contains("R$ 20,00", tela);
+            Assert.Contains("R$ 140,00", tela);
 
             Assert.Contains("Excluir item?", s.Tela("tap REMOVER"));
             tela = s.Tela("answer SIM");
             Assert.DoesNotContain("Day care", tela);
-            Assert.Contains("opções: 1x de R$ 0.00", tela);
+            Assert.Contains("opções: 1x de R$ 0,00", tela);
             Assert.DoesNotContain("R$ -", tela);
             Assert.Contains("Nenhum item foi adicionado ao carrinho.", s.Tela("tap CONCLUIR PEDIDO"));
         }

@@ -95,8 +95,8 @@ namespace Tests
             Assert.Contains("Status: Pago", tela);
             Assert.Contains("Data: " + D(Hoje.AddDays(-25)), tela);
             Assert.Contains("Número do pedido: 000001", tela);
-            Assert.Contains("Valor total: R$ 230.00", tela);
-            Assert.Contains("Desconto: R$ 0.00", tela);
+            Assert.Contains("Valor total: R$ 230,00", tela);
+            Assert.Contains("Desconto: R$ 0,00", tela);
             Assert.Contains("Parcelamento: 1x", tela);
 
             tela = s.X("tap VER DETALHES 3");

@@ -1,6 +1,7 @@
 // Stands in for the phone: starts the real App on the platform stand-in and takes the user's commands.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -48,6 +49,7 @@ namespace Aparelho
             dadosArquivo ??= Environment.GetEnvironmentVariable("DEVICE_DATA")
                 ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".aparelho-dados.json");
 
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
             Device.PlatformServices = new Servicos(laco);
             Device.Info = new Info();
             Device.SetIdiom(TargetIdiom.Phone);

@@ -11,11 +11,9 @@ namespace Jarvis.Connections.Http
     public static class HttpAdapter
     {
         static readonly HttpClient client = new HttpClient();
-        static int emAndamento;
 
         public static string Token { get; set; }
         public static string HeaderTokenName { get; set; } = "Authorization";
-        public static int EmAndamento => emAndamento;
 
         public static Task<T> GetAsync<T>(string url, string path, string token) =>
             EnviarAsync<T>(HttpMethod.Get, url, path, null, default, token);
@@ -54,7 +52,6 @@ namespace Jarvis.Connections.Http
             if (body != null)
                 request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
 
-            Interlocked.Increment(ref emAndamento);
             try
             {
                 using (var response = await client.SendAsync(request, cancellation))
@@ -72,7 +69,6 @@ namespace Jarvis.Connections.Http
             }
             finally
             {
-                Interlocked.Decrement(ref emAndamento);
                 request.Dispose();
             }
         }
