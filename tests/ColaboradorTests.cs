@@ -2,87 +2,65 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading.Tasks;
-using Api;
-using Aparelho;
-using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>O lado do parceiro: termo, agenda, atendimento com checklist, avaliações, recebíveis, senha e saída.</summary>
-    public class ColaboradorTests : IDisposable
+    public class ColaboradorTests
     {
-        readonly string dados = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-
-        public void Dispose() => File.Delete(dados);
-
-        static string Entrar(Celular c, string email = "parceiro@example.com")
-        {
-            if (c.Tela().Contains("Introducao01")) c.Executar("tap ENTRAR");
-            c.Executar($"fill E-mail = {email}");
-            c.Executar("fill Senha = segredo1");
-            return c.Executar("tap ENTRAR");
-        }
-
         /// <summary>Entra como parceiro e aceita o termo.</summary>
-        static string Menu(Celular c)
+        static string Menu(Sessao s)
         {
-            Entrar(c);
-            c.Executar("tap Eu concordo");
-            return c.Executar("tap CONTINUAR");
+            s.Entrar("parceiro@example.com");
+            return s.Executar("tap Eu concordo", "tap CONTINUAR");
         }
 
         static int Vezes(string tela, string texto) => Regex.Matches(tela, Regex.Escape(texto)).Count;
 
         [Fact]
-        public async Task TermoAceitoAbreOMenuEOProximoInicioVaiDiretoAoMenu()
+        public void TermoAceitoAbreOMenuEOProximoInicioVaiDiretoAoMenu()
         {
-            await using var api = await Servidor.IniciarAsync();
-            using (var c = new Celular(dados, Servidor.Url(api)))
-            {
-                var tela = Entrar(c);
-                Assert.Contains("== Termo de Parceria ==", tela);
-                Assert.Contains("Para continuar é necessário concordar", c.Executar("tap CONTINUAR"));
-                c.Executar("answer OK");
-                Assert.Contains("[x] Eu concordo com o Termo de Parceria", c.Executar("tap Eu concordo"));
-                tela = c.Executar("tap CONTINUAR");
-                Assert.Contains("Atendimentos previstos", tela);
+            using var s = new Sessao();
+            var tela = s.Entrar("parceiro@example.com");
+            Assert.Contains("== Termo de Parceria ==", tela);
+            Assert.Contains("Para continuar é necessário concordar", s.Executar("tap CONTINUAR"));
+            s.Executar("answer OK");
+            Assert.Contains("[x] Eu concordo com o Termo de Parceria", s.Executar("tap Eu concordo"));
+            tela = s.Executar("tap CONTINUAR");
+            Assert.Contains("Atendimentos previstos", tela);
 
-                // Do menu, o termo só para leitura
-                tela = c.Executar("item 5");
-                Assert.Contains("== Termo de Parceria ==", tela);
-                Assert.DoesNotContain("(CONTINUAR)", tela);
-                Assert.DoesNotContain("Eu concordo", tela);
-            }
-            using var d = new Celular(dados, Servidor.Url(api));
-            Assert.Contains("Atendimentos previstos", d.Tela());
+            // Do menu, o termo só para leitura
+            tela = s.Executar("item 5");
+            Assert.Contains("== Termo de Parceria ==", tela);
+            Assert.DoesNotContain("(CONTINUAR)", tela);
+            Assert.DoesNotContain("Eu concordo", tela);
+            Assert.Contains("Atendimentos previstos", s.Reiniciar());
         }
 
         [Fact]
-        public async Task TermoRecusadoPelaApiFicaNoTermoESairLimpaAsCredenciais()
+        public void TermoRecusadoPelaApiFicaNoTermoESairLimpaAsCredenciais()
         {
-            await using var api = await Servidor.IniciarAsync();
-            using var c = new Celular(dados, Servidor.Url(api));
-            Entrar(c);
-            Assert.Contains("parceiro@example.com", File.ReadAllText(dados));
-            await api.StopAsync();
-            c.Executar("tap Eu concordo");
-            Assert.Contains("Ocorreu um erro ao assinar o termo.", c.Executar("tap CONTINUAR"));
-            Assert.Contains("== Termo de Parceria ==", c.Executar("answer OK"));
+            using var s = new Sessao();
+            s.Entrar("parceiro@example.com");
+            Assert.Contains("parceiro@example.com", File.ReadAllText(s.Arquivo));
+            s.Parar();
+            s.Executar("tap Eu concordo");
+            Assert.Contains("Ocorreu um erro ao assinar o termo.", s.Executar("tap CONTINUAR"));
+            Assert.Contains("== Termo de Parceria ==", s.Executar("answer OK"));
 
-            var tela = c.Executar("tap SAIR");
+            var tela = s.Executar("tap SAIR");
             Assert.Contains("[senha]", tela);
-            Assert.DoesNotContain("parceiro@example.com", File.ReadAllText(dados));
-            Assert.Contains("segundo plano", c.Executar("back"));
+            Assert.DoesNotContain("parceiro@example.com", File.ReadAllText(s.Arquivo));
+            Assert.Contains("segundo plano", s.Executar("back"));
         }
 
         [Fact]
         public void AgendaListaOsAtendimentosEmAbertoEVerDetalhesAbreOAtendimento()
         {
-            using var c = new Celular(dados);
-            Menu(c);
-            var tela = c.Executar("item 1");
+            using var s = new Sessao();
+            Menu(s);
+            var tela = s.Executar("item 1");
             Assert.Contains("== Agenda ==", tela);
             Assert.Equal(2, Vezes(tela, "(VER DETALHES)"));
             Assert.Contains($"Data: {DateTime.Today:dd/MM/yyyy}", tela);
@@ -90,7 +68,7 @@ namespace Tests
             Assert.Contains("Horário: 10:00", tela);
             Assert.DoesNotContain("Tosa", tela);
 
-            tela = c.Executar("tap VER DETALHES 2");
+            tela = s.Executar("tap VER DETALHES 2");
             Assert.Contains("== Detalhes do atendimento ==", tela);
             Assert.Contains("Pet: Mimi", tela);
         }
@@ -98,20 +76,20 @@ namespace Tests
         [Fact]
         public void DetalheMostraClienteEnderecoEPetEIniciarMostraFinalizarQueAbreOChecklist()
         {
-            using var c = new Celular(dados);
-            Menu(c);
-            c.Executar("item 1");
-            var tela = c.Executar("tap VER DETALHES");
+            using var s = new Sessao();
+            Menu(s);
+            s.Executar("item 1");
+            var tela = s.Executar("tap VER DETALHES");
             foreach (var texto in new[] { "Banho", $"Data: {DateTime.Today:dd/MM/yyyy}", "Horário: 15:00", "Cliente: Maria Cliente",
                 "Endereço: Avenida Rio Branco, 100 Apto 101", "Centro - Rio de Janeiro/RJ", "CEP: 20040-020", "Pet: Rex", "Raça: Labrador", "(INICIAR)" })
                 Assert.Contains(texto, tela);
             Assert.DoesNotContain("(FINALIZAR)", tela);
 
-            tela = c.Executar("tap INICIAR");
+            tela = s.Executar("tap INICIAR");
             Assert.Contains("(FINALIZAR)", tela);
             Assert.DoesNotContain("(INICIAR)", tela);
 
-            tela = c.Executar("tap FINALIZAR");
+            tela = s.Executar("tap FINALIZAR");
             Assert.Contains("== Checklist ==", tela);
             Assert.Contains("Pet conferido com o pedido", tela);
         }
@@ -119,18 +97,14 @@ namespace Tests
         [Fact]
         public void IniciarAntesDoDiaERecusadoEOStatusVoltaDaApi()
         {
-            using var c = new Celular(dados);
-            Menu(c);
-            c.Executar("item 1");
-            c.Executar("tap VER DETALHES 2");
-            Assert.Contains("Não foi possível iniciar o serviço.", c.Executar("tap INICIAR"));
-            Assert.Contains("(INICIAR)", c.Executar("answer OK"));
+            using var s = new Sessao();
+            Menu(s);
+            s.Executar("item 1", "tap VER DETALHES 2");
+            Assert.Contains("Não foi possível iniciar o serviço.", s.Executar("tap INICIAR"));
+            Assert.Contains("(INICIAR)", s.Executar("answer OK"));
 
-            c.Executar("back");
-            c.Executar("tap VER DETALHES");
-            c.Executar("tap INICIAR");
-            c.Executar("back");
-            var tela = c.Executar("tap VER DETALHES");
+            s.Executar("back", "tap VER DETALHES", "tap INICIAR", "back");
+            var tela = s.Executar("tap VER DETALHES");
             Assert.Contains("(FINALIZAR)", tela);
             Assert.DoesNotContain("(INICIAR)", tela);
         }
@@ -138,62 +112,51 @@ namespace Tests
         [Fact]
         public void FinalizarComOChecklistAceitoApareceNaAvaliacaoDoClienteENosRecebiveis()
         {
-            using var c = new Celular(dados);
-            Menu(c);
-            c.Executar("item 1");
-            c.Executar("tap VER DETALHES");
-            c.Executar("tap INICIAR");
-            Assert.Contains("Verifique se todos os itens", c.Executar("tap FINALIZAR"));
-            c.Executar("answer OK");
-            for (var i = 1; i <= 4; i++) c.Executar($"item {i}");
-            Assert.Contains("Você confirma que todos os itens do checklist estão de acordo?", c.Executar("tap FINALIZAR"));
-            Assert.Contains("Serviço finalizado com sucesso.", c.Executar("answer SIM"));
-            Assert.Contains("Atendimentos previstos", c.Executar("answer OK"));
+            using var s = new Sessao();
+            Menu(s);
+            s.Executar("item 1", "tap VER DETALHES", "tap INICIAR");
+            Assert.Contains("Verifique se todos os itens", s.Executar("tap FINALIZAR"));
+            s.Executar("answer OK");
+            for (var i = 1; i <= 4; i++) s.Executar($"item {i}");
+            Assert.Contains("Você confirma que todos os itens do checklist estão de acordo?", s.Executar("tap FINALIZAR"));
+            Assert.Contains("Serviço finalizado com sucesso.", s.Executar("answer SIM"));
+            Assert.Contains("Atendimentos previstos", s.Executar("answer OK"));
 
-            Assert.Equal(1, Vezes(c.Executar("item 1"), "(VER DETALHES)"));
-            c.Executar("back");
-            c.Executar("item 3");
-            var tela = c.Executar("item 1");
+            Assert.Equal(1, Vezes(s.Executar("item 1"), "(VER DETALHES)"));
+            s.Executar("back", "item 3");
+            var tela = s.Executar("item 1");
             Assert.Contains($"{DateTime.Today:dd/MM/yyyy} 15:00", tela);
 
-            c.Executar("back");
-            c.Executar("back");
-            c.Executar("item 6");
-            tela = Entrar(c, "cliente@example.com");
+            s.Executar("back", "back", "item 6");
+            tela = s.Entrar("cliente@example.com");
             Assert.Contains($"Data do serviço: {DateTime.Today:dd/MM/yyyy}", tela);
         }
 
         [Fact]
         public void ChecklistComItemNaoAceitoOuNaoConfirmadoNaoFinaliza()
         {
-            using var c = new Celular(dados);
-            Menu(c);
-            c.Executar("item 1");
-            c.Executar("tap VER DETALHES");
-            c.Executar("tap INICIAR");
-            c.Executar("tap FINALIZAR");
-            c.Executar("answer OK");
-            for (var i = 1; i <= 4; i++) c.Executar($"item {i}");
-            var tela = c.Executar("item 2");
+            using var s = new Sessao();
+            Menu(s);
+            s.Executar("item 1", "tap VER DETALHES", "tap INICIAR", "tap FINALIZAR", "answer OK");
+            for (var i = 1; i <= 4; i++) s.Executar($"item {i}");
+            var tela = s.Executar("item 2");
             Assert.Equal(3, Vezes(tela, "[x]"));
-            Assert.Contains("Verifique se todos os itens", c.Executar("tap FINALIZAR"));
-            c.Executar("answer OK");
+            Assert.Contains("Verifique se todos os itens", s.Executar("tap FINALIZAR"));
+            s.Executar("answer OK");
 
-            Assert.Equal(4, Vezes(c.Executar("item 2"), "[x]"));
-            c.Executar("tap FINALIZAR");
-            Assert.Contains("== Checklist ==", c.Executar("answer NÃO"));
-            Assert.Contains("(FINALIZAR)", c.Executar("back"));
-            Assert.Equal(2, Vezes(c.Executar("back"), "(VER DETALHES)"));
+            Assert.Equal(4, Vezes(s.Executar("item 2"), "[x]"));
+            s.Executar("tap FINALIZAR");
+            Assert.Contains("== Checklist ==", s.Executar("answer NÃO"));
+            Assert.Contains("(FINALIZAR)", s.Executar("back"));
+            Assert.Equal(2, Vezes(s.Executar("back"), "(VER DETALHES)"));
         }
 
         [Fact]
-        public async Task AvaliacoesMostramTotalEMediaDosAtendimentosFinalizados()
+        public void AvaliacoesMostramTotalEMediaDosAtendimentosFinalizados()
         {
-            await using var api = await Servidor.IniciarAsync();
-            api.Services.GetRequiredService<Dados>().Agendas().First(x => x.Agenda.Finalizado == 1 && x.Agenda.Avaliacao == null).Agenda.Avaliacao = 4;
-            using var c = new Celular(dados, Servidor.Url(api));
-            Menu(c);
-            var tela = c.Executar("item 2");
+            using var s = new Sessao(preparar: d => d.Agendas().First(x => x.Agenda.Finalizado == 1 && x.Agenda.Avaliacao == null).Agenda.Avaliacao = 4);
+            Menu(s);
+            var tela = s.Executar("item 2");
             Assert.Contains("Total de avaliações: 2", tela);
             Assert.Contains($"Pontuação média: {4.5:F2}", tela);
             Assert.Contains("Serviço: Banho", tela);
@@ -201,32 +164,29 @@ namespace Tests
         }
 
         [Fact]
-        public async Task SemAtendimentosAAgendaEAsAvaliacoesMostramOQuadroVazio()
+        public void SemAtendimentosAAgendaEAsAvaliacoesMostramOQuadroVazio()
         {
-            await using var api = await Servidor.IniciarAsync();
-            api.Services.GetRequiredService<Dados>().Pedidos.Clear();
-            using var c = new Celular(dados, Servidor.Url(api));
-            Menu(c);
-            var tela = c.Executar("item 1");
+            using var s = new Sessao(preparar: d => d.Pedidos.Clear());
+            Menu(s);
+            var tela = s.Executar("item 1");
             Assert.Contains("Não há serviços agendados.", tela);
             Assert.DoesNotContain("(VER DETALHES)", tela);
-            c.Executar("back");
-            tela = c.Executar("item 2");
+            s.Executar("back");
+            tela = s.Executar("item 2");
             Assert.Contains("Não há avaliações realizadas.", tela);
             Assert.DoesNotContain("Total de avaliações", tela);
         }
 
         [Fact]
-        public async Task ApiForaDoArDaErroNaAgendaNasAvaliacoesENosRecebiveisEVoltaAoMenu()
+        public void ApiForaDoArDaErroNaAgendaNasAvaliacoesENosRecebiveisEVoltaAoMenu()
         {
-            await using var api = await Servidor.IniciarAsync();
-            using var c = new Celular(dados, Servidor.Url(api));
-            Menu(c);
-            await api.StopAsync();
+            using var s = new Sessao();
+            Menu(s);
+            s.Parar();
             foreach (var (item, erro) in new[] { (1, "Erro ao carregar a agenda."), (2, "Erro ao carregar as avaliações."), (3, "Erro ao carregar as participações.") })
             {
-                Assert.Contains(erro, c.Executar($"item {item}"));
-                Assert.Contains("Atendimentos previstos", c.Executar("answer OK"));
+                Assert.Contains(erro, s.Executar($"item {item}"));
+                Assert.Contains("Atendimentos previstos", s.Executar("answer OK"));
             }
         }
 
@@ -235,63 +195,54 @@ namespace Tests
         {
             DateTime banho = DateTime.Today.AddDays(-20), tosa = DateTime.Today.AddDays(-5);
             var mesmoMes = banho.Month == tosa.Month;
-            using var c = new Celular(dados);
-            Menu(c);
-            var tela = c.Executar("item 3");
+            using var s = new Sessao();
+            Menu(s);
+            var tela = s.Executar("item 3");
             Assert.Contains($"Referência: {tosa:MM/yyyy} R$ {(mesmoMes ? "230,00" : "130,00")}", tela);
             Assert.Contains($"Referência: {banho:MM/yyyy}", tela);
 
-            tela = c.Executar($"item {(mesmoMes ? 1 : 2)}");
+            tela = s.Executar($"item {(mesmoMes ? 1 : 2)}");
             Assert.Contains($"{{img_banho}} Serviço - OS 1001 Banho R$ {100m:#,##0.00} {banho:dd/MM/yyyy} 10:00", tela);
             Assert.Equal(mesmoMes, tela.Contains("{img_tosa} Serviço - OS 1002 Tosa"));
         }
 
         [Fact]
-        public async Task NovaSenhaDoParceiroValeNoProximoInicio()
+        public void NovaSenhaDoParceiroValeNoProximoInicio()
         {
-            await using var api = await Servidor.IniciarAsync();
-            using (var c = new Celular(dados, Servidor.Url(api)))
-            {
-                Menu(c);
-                Assert.DoesNotContain("(SALVAR)", c.Executar("item 4"));
-                Assert.Contains("(SALVAR)", c.Executar("tap Alterar senha"));
-                c.Executar("fill Nova senha = segredo2");
-                c.Executar("fill Confirmar nova senha = segredo2");
-                Assert.Contains("Informações alteradas com sucesso.", c.Executar("tap SALVAR"));
-            }
-            using var d = new Celular(dados, Servidor.Url(api));
-            Assert.Contains("Atendimentos previstos", d.Tela());
-            d.Executar("item 6");
-            Assert.Contains("Usuário ou senha inválidos", Entrar(d));
+            using var s = new Sessao();
+            Menu(s);
+            Assert.DoesNotContain("(SALVAR)", s.Executar("item 4"));
+            Assert.Contains("(SALVAR)", s.Executar("tap Alterar senha"));
+            s.Executar("fill Nova senha = segredo2", "fill Confirmar nova senha = segredo2");
+            Assert.Contains("Informações alteradas com sucesso.", s.Executar("tap SALVAR"));
+            Assert.Contains("Atendimentos previstos", s.Reiniciar());
+            s.Executar("item 6");
+            Assert.Contains("Usuário ou senha inválidos", s.Entrar("parceiro@example.com"));
         }
 
         [Fact]
         public void SenhaVaziaCurtaSemConfirmacaoOuDiferenteDaoAlerta()
         {
-            using var c = new Celular(dados);
-            Menu(c);
-            c.Executar("item 4");
-            c.Executar("tap Alterar senha");
+            using var s = new Sessao();
+            Menu(s);
+            s.Executar("item 4", "tap Alterar senha");
             foreach (var (comando, alerta) in new[] { ("", "Informe a nova senha de acesso."), ("fill Nova senha = abc", "A nova senha deve ter pelo menos 6 caracteres."),
                 ("fill Nova senha = segredo2", "Confirme a nova senha de acesso."), ("fill Confirmar nova senha = segredo3", "As senhas não conferem.") })
             {
-                c.Executar(comando);
-                Assert.Contains(alerta, c.Executar("tap SALVAR"));
-                c.Executar("answer OK");
+                s.Executar(comando);
+                Assert.Contains(alerta, s.Executar("tap SALVAR"));
+                s.Executar("answer OK");
             }
         }
 
         [Fact]
         public void SairDoMenuLimpaAsCredenciaisEOProximoInicioMostraAIntroducao()
         {
-            using (var c = new Celular(dados))
-            {
-                Menu(c);
-                Assert.Contains("[senha]", c.Executar("item 6"));
-                Assert.Contains("segundo plano", c.Executar("back"));
-            }
-            using var d = new Celular(dados);
-            Assert.Contains("Introducao01", d.Tela());
+            using var s = new Sessao();
+            Menu(s);
+            Assert.Contains("[senha]", s.Executar("item 6"));
+            Assert.Contains("segundo plano", s.Executar("back"));
+            Assert.Contains("Introducao01", s.Reiniciar());
         }
     }
 }
