@@ -19,6 +19,17 @@ namespace Tests
         }
 
         [Fact]
+        public void DeslizarPassaAsTelasDaIntroducaoAteAUltima()
+        {
+            using var s = new Sessao();
+            Assert.Contains("Introducao02", s.Executar("swipe left"));
+            Assert.Contains("Introducao03", s.Executar("swipe left"));
+            Assert.Contains("Tudo pronto! Cuidamos do seu filhote com carinho.", s.Executar("swipe left", "swipe left"));
+            Assert.Contains("Introducao03", s.Executar("swipe right"));
+            Assert.Contains("[e-mail]", s.Executar("tap ENTRAR"));
+        }
+
+        [Fact]
         public void InicioComCredenciaisSalvasEntraSemIntroducaoNemLogin()
         {
             using var s = new Sessao("cliente@example.com");

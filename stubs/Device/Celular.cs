@@ -109,6 +109,7 @@ namespace Aparelho
                 case "fill": return Preencher(resto);
                 case "tap": return Tocar(resto);
                 case "pick": return Escolher(resto);
+                case "swipe": return Deslizar(resto);
                 case "item": return Item(resto, null);
                 case "hold": var h = resto.Split(' ', 2); return Item(h[0], h.Length > 1 ? h[1].Trim() : "");
                 case "answer": return dialogos.Responder(resto) ? null : "nada encontrado: nenhum diálogo tem o botão " + resto;

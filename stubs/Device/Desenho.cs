@@ -259,6 +259,20 @@ namespace Aparelho
             return null;
         }
 
+        /// <summary>Passa o dedo para um lado (left, right) sobre o primeiro elemento da camada de cima que recebe esse gesto.</summary>
+        string Deslizar(string lado)
+        {
+            if (!Enum.TryParse<SwipeDirection>(lado, true, out var direcao) || (direcao != SwipeDirection.Left && direcao != SwipeDirection.Right))
+                return "uso: swipe left|right";
+            foreach (var v in Elementos(Camada()).OfType<View>())
+                foreach (var g in v.GestureRecognizers.OfType<SwipeGestureRecognizer>().Where(g => g.Direction.HasFlag(direcao)))
+                {
+                    g.SendSwiped(v, direcao);
+                    return null;
+                }
+            return "nada encontrado: deslizar para " + lado;
+        }
+
         /// <summary>Toca a linha <paramref name="numero"/> da primeira lista, ou roda a ação de contexto <paramref name="acao"/> dela.</summary>
         string Item(string numero, string acao)
         {
