@@ -157,6 +157,18 @@ namespace Tests
         }
 
         [Fact]
+        public void NovoPetSemGeneroOuTamanhoDoPeloParaNosAvisos()
+        {
+            using var s = Nova();
+            s.Executar("item 5", "answer Cadastro do Pet", "answer Cadastrar novo Pet", "pick Espécie = Cão", "pick Raça = Shih Tzu",
+                "fill Nome = Bolinha", "fill Data de nascimento = 10102022", "pick Alergia = Nenhuma");
+            var tela = s.Executar("tap SALVAR");
+            Assert.Equal(2, tela.Split("Este campo é obrigatório").Length - 1);
+            Assert.DoesNotContain("Ops! Tente novamente.", tela);
+            Assert.Contains("Pet cadastrado com sucesso.", s.Executar("pick Gênero = Macho", "pick Tamanho do pelo = Pelo curto", "tap SALVAR"));
+        }
+
+        [Fact]
         public void SemApiAsPaginasDePetsMostramOErro()
         {
             using var s = Nova();

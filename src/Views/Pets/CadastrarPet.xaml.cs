@@ -159,6 +159,11 @@ namespace QuabeRio.Views.Pets
             pickerTamanhoPelo.Validate();
             pickerGenero.Validate();
 
+            if (!pickerGenero.IsValid || (pickerTamanhoPelo.IsVisible && !pickerTamanhoPelo.IsValid))
+            {
+                return;
+            }
+
             if (pet != null)
             {
                 try
