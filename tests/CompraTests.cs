@@ -31,6 +31,15 @@ namespace Tests
             return d.DayOfWeek == DayOfWeek.Sunday ? d.AddDays(1) : d;
         }
 
+        /// <summary>Do menu: banho do Rex (R$ 100,00) às 09:00 e, por CONTINUAR COMPRANDO, o da Mimi (R$ 80,00) às 14:00 no carrinho.</summary>
+        static string DoisBanhos(Sessao s)
+        {
+            s.Executar("item 1", "item 1", "item 1");
+            Reservar(s, 1, Dia(2), "09:00h");
+            s.Executar("tap CONTINUAR COMPRANDO", "item 2", "item 1");
+            return Reservar(s, 1, Dia(2), "14:00h");
+        }
+
         static Servico Servico(Dados d, int tipoPet, string nome) => d.Catalogo.First(x => x.TipoPet == tipoPet && x.Enquadramento == 3 && x.Servico.Nome == nome).Servico;
 
         [Fact]
@@ -200,6 +209,34 @@ namespace Tests
         }
 
         [Fact]
+        public void PacoteRecusaDatasForaDaJanelaEmQualquerOrdem()
+        {
+            using var s = Nova();
+            var d1 = Dia(2);
+            DateTime Depois(int n) => Dia((d1 - DateTime.Today).Days + n);
+            s.Executar("item 1", "item 1", "item 1", "item 2");
+            foreach (var (slot, dia) in new[] { (1, Depois(21)), (2, d1) })
+                s.Executar($"item {slot}", "answer " + D(dia), "answer 09:00h");
+            Assert.Contains("dentro de um período de 20 dias.", s.Executar("tap ADICIONAR"));
+
+            s.Executar("answer OK", "back", "item 3");
+            foreach (var (slot, dia) in new[] { (1, d1), (2, Depois(41)), (3, Depois(1)), (4, Depois(2)) })
+                s.Executar($"item {slot}", "answer " + D(dia), "answer 09:00h");
+            Assert.Contains("dentro de um período de 40 dias.", s.Executar("tap ADICIONAR"));
+        }
+
+        [Fact]
+        public void AMesmaDataNoAnoSeguinteNaoEHojeNemTemOsHorariosDoCarrinho()
+        {
+            using var s = Nova(d => Servico(d, QuabeRio.Utils.TipoPet.Cao, "Banho").Semana.Domingo = 1);
+            s.Executar("item 1", "item 1", "item 1");
+            Reservar(s, 1, Dia(2), "09:00h");
+            var tela = s.Executar("tap CONTINUAR COMPRANDO", "item 2", "item 1", "item 1", "item 1", "answer " + D(Dia(2).AddYears(1)));
+            Assert.Contains("(09:00h)", tela);
+            Assert.Contains("(08:00h)", s.Executar("answer 09:00h", "item 1", "answer " + D(DateTime.Today.AddYears(1))));
+        }
+
+        [Fact]
         public void CarrinhoConcluiPedidoEmDinheiroEsvaziaOCarrinhoEVoltaAoMenu()
         {
             using var s = Nova();
@@ -246,6 +283,27 @@ namespace Tests
             Assert.Contains("opções: 1x de R$ 0,00", tela);
             Assert.DoesNotContain("R$ -", tela);
             Assert.Contains("Nenhum item foi adicionado ao carrinho.", s.Executar("tap CONCLUIR PEDIDO"));
+        }
+
+        [Fact]
+        public void CupomRecusadoDepoisDeUmAceitoDeixaOAceitoNoPedido()
+        {
+            using var s = Nova();
+            DoisBanhos(s);
+            Assert.Contains("R$ 18,00", s.Executar("fill cupom = desc10", "tap VALIDAR CUPOM"));
+            Assert.Contains("Cupom esgotado.", s.Executar("fill cupom = ESGOTADO", "tap VALIDAR CUPOM"));
+            s.Executar("answer OK", "pick Forma de pagamento = Dinheiro", "tap CONCLUIR PEDIDO", "answer SIM", "answer OK");
+            Assert.Equal(("DESC10", 18m), (s.Dados.Pedidos.Last().CodigoCupom, s.Dados.Pedidos.Last().Desconto));
+        }
+
+        [Fact]
+        public void DescontoPercentualSegueOTotalQuandoUmItemSai()
+        {
+            using var s = Nova();
+            DoisBanhos(s);
+            var tela = s.Executar("fill cupom = DESC10", "tap VALIDAR CUPOM", "tap REMOVER 2", "answer SIM");
+            Assert.Contains("R$ 10,00", tela);
+            Assert.Contains("opções: 1x de R$ 90,00", tela);
         }
 
         [Fact]

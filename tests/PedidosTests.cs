@@ -122,6 +122,13 @@ namespace Tests
         }
 
         [Fact]
+        public void ReagendarParaADataDeHojeNoAnoSeguinteOfereceOsHorarios()
+        {
+            using var s = new Sessao("cliente@example.com", d => d.Catalogo.First(x => x.Servico.Nome == "Banho").Servico.Semana.Domingo = 1);
+            Assert.Contains("(08:00h)", s.Executar("back", "item 3", "tap REAGENDAR", "answer " + Dia(Hoje.AddYears(1))));
+        }
+
+        [Fact]
         public void MinhaAgendaListaOsDiasEOsServicosDeCadaDia()
         {
             using var s = new Sessao("cliente@example.com");

@@ -395,7 +395,7 @@ namespace QuabeRio.Views.Servicos
 
                     var agendar = new DateTime(data.Year, data.Month, data.Day, 8, 0, 0, DateTimeKind.Utc);
 
-                    if (agendar.DayOfYear == DateTime.Now.DayOfYear)
+                    if (agendar.Date == DateTime.Today)
                     {
                         await DisplayAlert(null, "Deve ser agendado para o próximo dia disponível.", "OK");
                         return;
@@ -420,7 +420,7 @@ namespace QuabeRio.Views.Servicos
 
                     // These are intervals already chosen in this same order on the picked day.
                     // They are sent as minutes since midnight, so 09:30–11:30 becomes 570–690.
-                    foreach (var date in pedido_compra.PedidoAgenda.Where(x => x.DataInicial.HasValue && x.DataInicial.Value.DayOfYear == data.DayOfYear).Select(x => new { Inicial = x.DataInicial.HasValue ? x.DataInicial.Value.TimeOfDay : (TimeSpan?)null, Final = x.DataFinal.HasValue ? x.DataFinal.Value.TimeOfDay : (TimeSpan?)null }).ToList())
+                    foreach (var date in pedido_compra.PedidoAgenda.Where(x => x.DataInicial.HasValue && x.DataInicial.Value.Date == data.Date).Select(x => new { Inicial = x.DataInicial.HasValue ? x.DataInicial.Value.TimeOfDay : (TimeSpan?)null, Final = x.DataFinal.HasValue ? x.DataFinal.Value.TimeOfDay : (TimeSpan?)null }).ToList())
                     {
                         if (date != null)
                         {
@@ -432,7 +432,7 @@ namespace QuabeRio.Views.Servicos
                     // same day are added as well.
                     foreach (var c in Carrinho.Pedido.PedidoCompra)
                     {
-                        foreach (var date in c.PedidoAgenda.Where(x => x.DataInicial.HasValue && x.DataInicial.Value.DayOfYear == data.DayOfYear).Select(x => new { Inicial = x.DataInicial.HasValue ? x.DataInicial.Value.TimeOfDay : (TimeSpan?)null, Final = x.DataFinal.HasValue ? x.DataFinal.Value.TimeOfDay : (TimeSpan?)null }).ToList())
+                        foreach (var date in c.PedidoAgenda.Where(x => x.DataInicial.HasValue && x.DataInicial.Value.Date == data.Date).Select(x => new { Inicial = x.DataInicial.HasValue ? x.DataInicial.Value.TimeOfDay : (TimeSpan?)null, Final = x.DataFinal.HasValue ? x.DataFinal.Value.TimeOfDay : (TimeSpan?)null }).ToList())
                         {
                             if (date != null)
                             {
@@ -465,7 +465,7 @@ namespace QuabeRio.Views.Servicos
 
                     // For the current day, start times that have already passed are dropped after
                     // the server replies.
-                    if (data.DayOfYear == DateTime.Now.DayOfYear)
+                    if (data.Date == DateTime.Today)
                     {
                         available = available.Where(x => x > DateTime.Now.TimeOfDay).ToList();
                     }
@@ -521,12 +521,12 @@ namespace QuabeRio.Views.Servicos
                 }
             }
 
-            // Package rules are checked here. The two-visit package must have its second date
-            // within 20 days of the first.
+            // Package rules are checked here. All dates of the two-visit package must lie within
+            // 20 days, from the earliest to the latest.
             if (servico.Quantidade == 2)
             {
-                var agenda1 = pedido_compra.PedidoAgenda.ElementAt(0).DataInicial;
-                var agenda2 = pedido_compra.PedidoAgenda.ElementAt(1).DataInicial;
+                var agenda1 = pedido_compra.PedidoAgenda.Min(x => x.DataInicial);
+                var agenda2 = pedido_compra.PedidoAgenda.Max(x => x.DataInicial);
 
                 if (agenda2 - agenda1 > TimeSpan.FromDays(20))
                 {
@@ -536,8 +536,8 @@ namespace QuabeRio.Views.Servicos
             }
             else if (servico.Quantidade == 4)
             {
-                var agenda1 = pedido_compra.PedidoAgenda.ElementAt(0).DataInicial;
-                var agenda2 = pedido_compra.PedidoAgenda.ElementAt(3).DataInicial;
+                var agenda1 = pedido_compra.PedidoAgenda.Min(x => x.DataInicial);
+                var agenda2 = pedido_compra.PedidoAgenda.Max(x => x.DataInicial);
 
                 if (agenda2 - agenda1 > TimeSpan.FromDays(40))
                 {

@@ -236,10 +236,9 @@ namespace QuabeRio.Views.Servicos
             }
 
             UserDialogs.Instance.ShowLoading("Buscando cupom...");
-            // The field is overwritten before validation, so a coupon rejected below still stays
-            // stored and its code is sent with the order, while the previous discount amount
-            // remains.
-            cupom = await HttpAdapter.GetAsync<Cupom>(
+            // The coupon is kept in a local until it passes validation, so a rejected or unknown
+            // code leaves the accepted coupon and its discount as they were.
+            var cupom = await HttpAdapter.GetAsync<Cupom>(
                 "https://api.servicos.example",
                 Constantes.GET_CUPOM(textCupom.Text),
                 token: HttpAdapter.Token);
@@ -281,6 +280,8 @@ namespace QuabeRio.Views.Servicos
                 }
                 #endregion
 
+                this.cupom = cupom;
+
                 // A coupon type other than 0 or 1 leaves the previous discount unchanged.
                 switch (cupom.TipoCupom)
                 {
@@ -291,10 +292,9 @@ namespace QuabeRio.Views.Servicos
                         }
                     case 1: // Percentual
                         {
-                            // A percentage discount is frozen against the cart total at validation
-                            // time and is not recomputed when items are later removed; for example
-                            // 10 percent of 250.00 gives 25.00 and stays 25.00 even if the total
-                            // drops to 150.00.
+                            // ExibeValores works the percentage out again on every change of the
+                            // total; for example 10 percent of 250.00 gives 25.00, and 15.00 once
+                            // the total drops to 150.00.
                             desconto = (cupom.Desconto / 100) * CalculaValorTotal();
                             break;
                         }
@@ -332,6 +332,9 @@ namespace QuabeRio.Views.Servicos
 
         private void ExibeValores()
         {
+            if (cupom?.TipoCupom == 1)
+                desconto = (cupom.Desconto / 100) * CalculaValorTotal();
+
             // The payable amount is clamped at zero so a fixed-value coupon larger than the cart
             // total never shows or splits a negative amount; for example a total of 80.00 with a
             // 100.00 coupon gives 0.00.

@@ -244,10 +244,10 @@ namespace QuabeRio.Views.Servicos
                     // horarios existentes
                     foreach (var item in Carrinho.Pedido.PedidoCompra)
                     {
-                        // Bookings are matched to the chosen date by day of year alone, and only
-                        // their times of day are sent. These become the busy intervals the server
+                        // Bookings are matched to the chosen calendar date, and only their times
+                        // of day are sent. These become the busy intervals the server
                         // should leave out of the free slots.
-                        foreach (var agenda in item.PedidoAgenda.Where(x => x.DataInicial?.DayOfYear == data.DayOfYear).Select(x => new { Inicial = x.DataInicial?.TimeOfDay, Final = x.DataFinal?.TimeOfDay }).ToList())
+                        foreach (var agenda in item.PedidoAgenda.Where(x => x.DataInicial?.Date == data.Date).Select(x => new { Inicial = x.DataInicial?.TimeOfDay, Final = x.DataFinal?.TimeOfDay }).ToList())
                         {
                             if (agenda == null)
                             {
@@ -282,9 +282,9 @@ namespace QuabeRio.Views.Servicos
                         return;
                     }
 
-                    // A date on the same day of the year as today is refused after the slot list
+                    // Today's date is refused after the slot list
                     // is fetched, so today never offers a time even when the server returns slots.
-                    if (data.DayOfYear == DateTime.Now.DayOfYear)
+                    if (data.Date == DateTime.Today)
                     {
                         await DisplayAlert(null, "Não há mais horários disponíveis para este dia.", "OK");
                         return;
