@@ -71,6 +71,8 @@ namespace QuabeRio.Views.Cartoes
                         Console.WriteLine(ex.Message);
                         indicador.IsVisible = false;
                         frameErro.IsVisible = true;
+                        // Stopping the indicator brings the form back, so the user can try again.
+                        indicador.IsRunning = false;
                     }
                 }
                 else
@@ -82,6 +84,9 @@ namespace QuabeRio.Views.Cartoes
 
         async Task Cadastrar(CancellationToken cancellation)
         {
+            // An error left by an earlier attempt is cleared first.
+            frameErro.IsVisible = false;
+            indicador.IsVisible = true;
             // The ScrollView binds its visibility to the inverse of indicador.IsRunning, so
             // starting the indicator hides the form while the request runs.
             indicador.IsRunning = true;

@@ -43,6 +43,7 @@ namespace QuabeRio.Views.Cartoes
                 Console.WriteLine(ex.Message);
                 indicador.IsVisible = false;
                 frameErro.IsVisible = true;
+                indicador.IsRunning = false;
             }
             base.OnAppearing();
         }
@@ -95,6 +96,7 @@ namespace QuabeRio.Views.Cartoes
                             {
                                 Console.WriteLine(ex.Message);
                                 frameErro.IsVisible = true;
+                                indicador.IsRunning = false;
                             }
                         }
                     }
@@ -112,6 +114,7 @@ namespace QuabeRio.Views.Cartoes
         {
             frameErro.IsVisible = false;
             frameNenhumCadastro.IsVisible = false;
+            indicador.IsVisible = true;
             indicador.IsRunning = true;
             List<CartaoPagarMe> cartoesResponse = await HttpAdapter.GetAsync<List<CartaoPagarMe>>("https://api.example", Constantes.GET_CARTOES(usuario.Id), cancellation, HttpAdapter.Token);
             // The collection is built from the response before any null check, so a null response
@@ -133,7 +136,7 @@ namespace QuabeRio.Views.Cartoes
                 }
             }
             
-            // Skipped when the fetch throws, so OnAppearing's catch hides the indicator itself.
+            // Skipped when the fetch throws, so OnAppearing's catch stops the indicator itself.
             indicador.IsRunning = false;
         }
 
@@ -156,7 +159,8 @@ namespace QuabeRio.Views.Cartoes
             {
                 frameErro.IsVisible = true;
                 // The error frame stays up for 3 seconds; leaving the page cancels the wait with
-                // an exception, which Deletar_Clicked catches, leaving the error frame showing.
+                // an exception, which Deletar_Clicked catches; it stops the indicator and the next
+                // appearance clears the error frame.
                 await Task.Delay(3000, cancellation);
                 indicador.IsRunning = false;
                 frameErro.IsVisible = false;

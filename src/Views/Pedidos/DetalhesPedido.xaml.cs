@@ -44,6 +44,7 @@ namespace QuabeRio.Views.Pedidos
                 Console.WriteLine(ex.Message);
 
                 frameErro.IsVisible = true;
+                indicador.IsRunning = false;
             }
 
             base.OnAppearing();

@@ -258,9 +258,10 @@ namespace QuabeRio.Views.Servicos
                 textSelecioneData.Text = $"Selecione {servico.Quantidade:00} datas desejadas:";
             }
 
-            // One empty schedule slot is created per unit of the package. Each slot is labeled
-            // with its position when there is more than one, for example "2º item do Banho".
-            for (var i = 0; i < servico.Quantidade; i++)
+            // One empty schedule slot is created per unit of the package, once: a later appearance
+            // finds them made. Each slot is labeled with its position when there is more than one,
+            // for example "2º item do Banho".
+            for (var i = pedido_compra.PedidoAgenda.Count; i < servico.Quantidade; i++)
             {
                 pedido_compra.PedidoAgenda.Add(new PedidoAgenda
                 {

@@ -15,7 +15,7 @@ namespace QuabeRio.Views.Servicos
     {
         /// <summary>
         /// Recreated on every appearance; cancelled when the page disappears. The token is passed
-        /// to Sincronizar, which does not forward it to the HTTP call.
+        /// to Sincronizar, which forwards it to the HTTP call.
         /// </summary>
         private CancellationTokenSource cancellation;
 
@@ -41,6 +41,7 @@ namespace QuabeRio.Views.Servicos
                 Console.WriteLine(exception.Message);
                 // Showing the error frame hides the whole list grid through its inverted binding.
                 frameErro.IsVisible = true;
+                indicador.IsRunning = false;
             }
 
             base.OnAppearing();
@@ -83,6 +84,7 @@ namespace QuabeRio.Views.Servicos
 
             List<Categoria> servicos = await HttpAdapter.GetAsync<List<Categoria>>("https://api.loja.example",
                 Constantes.GET_TODOS_SERVICOS_ENQUADRAMENTO(pet.TipoPet, pet.Enquadramento),
+                cancellation,
                 HttpAdapter.Token);
 
             // A null result is treated as a failed request; an empty list shows the no-services

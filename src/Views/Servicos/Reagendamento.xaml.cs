@@ -41,6 +41,7 @@ namespace QuabeRio.Views.Servicos
             {
                 Console.WriteLine(exception.Message);
                 frameErro.IsVisible = true;
+                indicador.IsRunning = false;
             }
 
             base.OnAppearing();
@@ -227,6 +228,7 @@ namespace QuabeRio.Views.Servicos
                                     {
                                         Console.WriteLine(exception.Message);
                                         frameErro.IsVisible = true;
+                                        indicador.IsRunning = false;
                                     }
                                     break;
                                 }
@@ -358,6 +360,7 @@ namespace QuabeRio.Views.Servicos
                                 {
                                     Console.WriteLine(exception.Message);
                                     frameErro.IsVisible = true;
+                                    indicador.IsRunning = false;
                                 }
                                 break;
                             }
@@ -380,7 +383,7 @@ namespace QuabeRio.Views.Servicos
             // stopped on every path.
             indicador.IsRunning = true;
 
-            var lista = await HttpAdapter.GetAsync<List<PedidoCompra>>("https://servicos.example", Constantes.GET_TODOS_PEDIDOS(usuario.Id), HttpAdapter.Token);
+            var lista = await HttpAdapter.GetAsync<List<PedidoCompra>>("https://servicos.example", Constantes.GET_TODOS_PEDIDOS(usuario.Id), cancellation, HttpAdapter.Token);
             if (lista == null)
             {
                 frameErro.IsVisible = true;
