@@ -71,6 +71,12 @@ namespace Tests
             tela = s.Executar("tap VER DETALHES 2");
             Assert.Contains("== Detalhes do atendimento ==", tela);
             Assert.Contains("Pet: Mimi", tela);
+
+            // Ao voltar a agenda recarrega: sem atendimentos, só o quadro vazio fica
+            s.Dados.Pedidos.Clear();
+            tela = s.Executar("back");
+            Assert.Contains("Não há serviços agendados.", tela);
+            Assert.DoesNotContain("(VER DETALHES)", tela);
         }
 
         [Fact]

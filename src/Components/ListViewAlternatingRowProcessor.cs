@@ -16,8 +16,9 @@ namespace QuabeRio.Components
         #region instance level members
 
         /// <summary>
-        /// Flips on every SetBackColor call and is never reset, so the stripe pattern depends on
-        /// call order across all cells ever passed in, not on row index.
+        /// For a cell in a ListView it is set from the cell's row index, so the stripe pattern
+        /// follows the row and not the order the cells are passed in. A cell outside a list
+        /// takes the next colour in call order.
         /// </summary>
         bool isEvenRow;
         Color evenRowColor;
@@ -41,6 +42,12 @@ namespace QuabeRio.Components
 
             // Adds the handler each time; a cell passed in twice gets it twice.
             cell.Tapped += ViewCell_Tapped;
+
+            // In a list, the first row (index 0) gets the odd colour, the second the even colour,
+            // and so on.
+            var linhas = (cell.Parent as ListView)?.ItemsSource as System.Collections.IList;
+            if (linhas != null)
+                isEvenRow = linhas.IndexOf(cell.BindingContext) % 2 == 1;
 
             if (isEvenRow)
             {

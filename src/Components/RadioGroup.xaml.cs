@@ -11,7 +11,7 @@ namespace QuabeRio.Components
         public static readonly BindableProperty TextProperty = BindableProperty.Create(
                                                 propertyName: nameof(Text),
                                                 returnType: typeof(string),
-                                                declaringType: typeof(CheckBox),
+                                                declaringType: typeof(RadioGroup),
                                                 defaultValue: "Text",
                                                 defaultBindingMode: BindingMode.OneWay
                                             );
@@ -24,7 +24,7 @@ namespace QuabeRio.Components
         public static readonly BindableProperty CheckedProperty = BindableProperty.Create(
                                                 propertyName: nameof(Checked),
                                                 returnType: typeof(bool),
-                                                declaringType: typeof(CheckBox),
+                                                declaringType: typeof(RadioGroup),
                                                 defaultValue: false,
                                                 defaultBindingMode: BindingMode.TwoWay
                                             );
@@ -37,7 +37,7 @@ namespace QuabeRio.Components
         public static readonly BindableProperty ColorCheckedProperty = BindableProperty.Create(
                                                 propertyName: nameof(ColorChecked),
                                                 returnType: typeof(Color),
-                                                declaringType: typeof(CheckBox),
+                                                declaringType: typeof(RadioGroup),
                                                 defaultValue: Color.Gray,
                                                 defaultBindingMode: BindingMode.OneWay
                                             );
@@ -50,7 +50,7 @@ namespace QuabeRio.Components
         public static readonly BindableProperty ColorUncheckedProperty = BindableProperty.Create(
                                                 propertyName: nameof(ColorUnchecked),
                                                 returnType: typeof(Color),
-                                                declaringType: typeof(CheckBox),
+                                                declaringType: typeof(RadioGroup),
                                                 defaultValue: Color.Black,
                                                 defaultBindingMode: BindingMode.OneWay
                                             );
@@ -79,8 +79,8 @@ namespace QuabeRio.Components
         }
 
         /// <summary>
-        /// Draws the unselected mark as a gray ring, centred and scaled to half the canvas's
-        /// smaller side.
+        /// Draws the unselected mark as a ring in ColorUnchecked, centred and scaled to half the
+        /// canvas's smaller side.
         /// </summary>
         private void OnCanvasViewPaintSurfaceUnchecked(object sender, SkiaSharp.Views.Forms.SKPaintSurfaceEventArgs e)
         {
@@ -88,11 +88,11 @@ namespace QuabeRio.Components
             SkiaSharp.SKCanvas canvas = e.Surface.Canvas;
 
             // Create circle
-            SkiaSharp.SKPath circle = SkiaSharp.SKPath.ParseSvgPathData("M12,20A8,8 0 0,1 4,12A8,8 0 0,1 12,4A8,8 0 0,1 20,12A8,8 0 0,1 12,20M12,2A10,10 0 0,0 2,12A10,10 0 0,0 12,22A10,10 0 0,0 22,12A10,10 0 0,0 12,2Z");
-            SkiaSharp.SKPaint strokePaint = new SkiaSharp.SKPaint
+            using SkiaSharp.SKPath circle = SkiaSharp.SKPath.ParseSvgPathData("M12,20A8,8 0 0,1 4,12A8,8 0 0,1 12,4A8,8 0 0,1 20,12A8,8 0 0,1 12,20M12,2A10,10 0 0,0 2,12A10,10 0 0,0 12,22A10,10 0 0,0 22,12A10,10 0 0,0 12,2Z");
+            using SkiaSharp.SKPaint strokePaint = new SkiaSharp.SKPaint
             {
                 Style = SkiaSharp.SKPaintStyle.Fill,
-                Color = SkiaSharp.SKColors.Gray,
+                Color = SkiaSharp.SKColor.Parse(ColorUnchecked.ToHex()),
                 IsAntialias = true,
             };
 
@@ -111,8 +111,8 @@ namespace QuabeRio.Components
         }
 
         /// <summary>
-        /// Same as the unchecked mark plus a filled centre dot. The transforms must stay identical
-        /// so both marks line up when swapped.
+        /// Same as the unchecked mark plus a filled centre dot, in ColorChecked. The transforms
+        /// must stay identical so both marks line up when swapped.
         /// </summary>
         private void OnCanvasViewPaintSurfaceChecked(object sender, SkiaSharp.Views.Forms.SKPaintSurfaceEventArgs e)
         {
@@ -120,11 +120,11 @@ namespace QuabeRio.Components
             SkiaSharp.SKCanvas canvas = e.Surface.Canvas;
 
             // Create circle
-            SkiaSharp.SKPath circle = SkiaSharp.SKPath.ParseSvgPathData("M12,20A8,8 0 0,1 4,12A8,8 0 0,1 12,4A8,8 0 0,1 20,12A8,8 0 0,1 12,20M12,2A10,10 0 0,0 2,12A10,10 0 0,0 12,22A10,10 0 0,0 22,12A10,10 0 0,0 12,2M12,7A5,5 0 0,0 7,12A5,5 0 0,0 12,17A5,5 0 0,0 17,12A5,5 0 0,0 12,7Z");
-            SkiaSharp.SKPaint strokePaint = new SkiaSharp.SKPaint
+            using SkiaSharp.SKPath circle = SkiaSharp.SKPath.ParseSvgPathData("M12,20A8,8 0 0,1 4,12A8,8 0 0,1 12,4A8,8 0 0,1 20,12A8,8 0 0,1 12,20M12,2A10,10 0 0,0 2,12A10,10 0 0,0 12,22A10,10 0 0,0 22,12A10,10 0 0,0 12,2M12,7A5,5 0 0,0 7,12A5,5 0 0,0 12,17A5,5 0 0,0 17,12A5,5 0 0,0 12,7Z");
+            using SkiaSharp.SKPaint strokePaint = new SkiaSharp.SKPaint
             {
                 Style = SkiaSharp.SKPaintStyle.Fill,
-                Color = SkiaSharp.SKColors.Gray,
+                Color = SkiaSharp.SKColor.Parse(ColorChecked.ToHex()),
                 IsAntialias = true,
             };
 

@@ -44,6 +44,7 @@ namespace QuabeRio.Views.Colaborador
             {
                 await DisplayAlert(null, "Erro ao carregar o checklist. Por favor, tente novamente.", "OK");
                 await Navigation.PopAsync();
+                return;
             }
 
             await DisplayAlert(null, "Verifique se todos os itens do checklist estão de acordo antes de finalizar o serviço.", "OK");

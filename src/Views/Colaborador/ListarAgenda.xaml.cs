@@ -45,12 +45,13 @@ namespace QuabeRio.Views.Colaborador
             if (lista != null)
             {
 
-                // The empty-state frame starts hidden in XAML, and the repeater keeps no items
-                // here, so only one of the two shows.
+                // Both the empty-state frame and the repeater are set on every load, so after a
+                // reload only one of the two shows.
                 if (lista.Count == 0)
                     frame.IsVisible = true;
                 else
-                    list.ItemsSource = lista;
+                    frame.IsVisible = false;
+                list.ItemsSource = lista;
             }
             else
             {

@@ -42,9 +42,18 @@ namespace QuabeRio.Views.Colaborador
 
             cancellation = new CancellationTokenSource();
             UserDialogs.Instance.ShowLoading("Conectando...");
-            // The token source is created but never passed to this call, so cancelling it in
-            // OnDisappearing does not stop the request.
-            var participacoes = await HttpAdapter.GetAsync<List<Recebivel>>("https://api.servico.example",GET_PARTICIPACOES(usuario.Id), HttpAdapter.Token);
+            // Leaving the page cancels the request through this token; the next appearance loads
+            // again.
+            List<Recebivel> participacoes;
+            try
+            {
+                participacoes = await HttpAdapter.GetAsync<List<Recebivel>>("https://api.servico.example",GET_PARTICIPACOES(usuario.Id), cancellation.Token, HttpAdapter.Token);
+            }
+            catch (OperationCanceledException)
+            {
+                UserDialogs.Instance.HideLoading();
+                return;
+            }
 
             UserDialogs.Instance.HideLoading();
 
