@@ -117,6 +117,7 @@ namespace QuabeRio.Views.Pets
                         Console.WriteLine(ex.Message);
 
                         frameErro.IsVisible = true;
+                        indicador.IsRunning = false;
                     }
                 }
             }
@@ -186,7 +187,7 @@ namespace QuabeRio.Views.Pets
 
                 // Keeps the error frame up for three seconds, during which the list stays hidden
                 // because the indicator is still running. Cancelling the token throws here and
-                // skips the reset below.
+                // skips the reset below; Deletar_Clicked's catch then stops the indicator.
                 await Task.Delay(3000, cancellation);
                 indicador.IsRunning = false;
                 frameErro.IsVisible = false;

@@ -45,7 +45,7 @@ namespace QuabeRio.Views.Usuarios
             // The CEP mask "#####-###" gives 9 characters only when all 8 digits are typed, so
             // only a complete CEP triggers the address lookup. Any other length, including a
             // single deleted digit, wipes the address fields and marks the CEP as not valid.
-            if (entry != null && entry.Text.Length == 9)
+            if (entry != null && entry.Text?.Length == 9)
             {
                 try
                 {

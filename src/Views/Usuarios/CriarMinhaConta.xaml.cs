@@ -212,8 +212,8 @@ namespace QuabeRio.Views.Usuarios
                 }
                 else if (button == buttonLayoutCadastroConcluido)
                 {
-                    Settings.Email = textEmail.Text;
-                    Settings.Senha = Encrypt.SHA1EncodeToUpper(textSenha.Text);
+                    Settings.Email = textEmail.Text.Trim();
+                    Settings.Senha = Encrypt.SHA1EncodeToUpper(textSenha.Text.Trim());
 
                     await Navigation.PushAsync(new LoginAutomatico(Settings.Email, Settings.Senha));
 
