@@ -106,7 +106,7 @@ namespace QuabeRio.Views.Cartoes
                 }
             };
 
-            var response = await HttpAdapter.PostAsync<bool>("https://api.servidor.example", "/api/usuarios/cadastrar_cartao", criarCartaoPagarMe, cancellation, HttpAdapter.Token);
+            var response = await HttpAdapter.PostAsync<bool>("https://api.example", "/api/usuarios/cadastrar_cartao", criarCartaoPagarMe, cancellation, HttpAdapter.Token);
 
             if (response)
             {

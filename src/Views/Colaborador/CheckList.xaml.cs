@@ -32,7 +32,7 @@ namespace QuabeRio.Views.Colaborador
         {
             UserDialogs.Instance.ShowLoading("Carregando checklist...");
 
-            checklists = await HttpAdapter.GetAsync<List<Checklist>>("https://service.example", Constantes.GET_CHECKLISTS(pedido_agenda_id), HttpAdapter.Token);
+            checklists = await HttpAdapter.GetAsync<List<Checklist>>("https://api.example", Constantes.GET_CHECKLISTS(pedido_agenda_id), HttpAdapter.Token);
 
             UserDialogs.Instance.HideLoading();
 
@@ -89,7 +89,7 @@ namespace QuabeRio.Views.Colaborador
 
                 // The PUT request has no body; the ids in the route identify the service. A false
                 // result leaves the user on this page to try again.
-                bool retorno = await HttpAdapter.PutAsync<bool>("https://service.example", Constantes.PUT_FINALIZAR_SERVICO(pedido_agenda_id, usuario_id), null, HttpAdapter.Token);
+                bool retorno = await HttpAdapter.PutAsync<bool>("https://api.example", Constantes.PUT_FINALIZAR_SERVICO(pedido_agenda_id, usuario_id), null, HttpAdapter.Token);
 
                 UserDialogs.Instance.HideLoading();
 

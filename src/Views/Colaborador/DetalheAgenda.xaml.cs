@@ -41,7 +41,7 @@ namespace QuabeRio.Views.Colaborador
         {
             UserDialogs.Instance.ShowLoading("Conectando...");
 
-            var pedido = await HttpAdapter.GetAsync<PedidoAgenda>("https://api.petservices.example", Constantes.GET_DETALHE_AGENDA(pedido_agenda_id), HttpAdapter.Token);
+            var pedido = await HttpAdapter.GetAsync<PedidoAgenda>("https://api.example", Constantes.GET_DETALHE_AGENDA(pedido_agenda_id), HttpAdapter.Token);
 
             UserDialogs.Instance.HideLoading();
 
@@ -60,7 +60,7 @@ namespace QuabeRio.Views.Colaborador
         {
             UserDialogs.Instance.ShowLoading("Atualizando status...");
 
-            bool retorno = await HttpAdapter.PutAsync<bool>("https://api.petservices.example", Constantes.PUT_INICIAR_SERVICO(pedido_agenda_id, usuario.Id), null, HttpAdapter.Token);
+            bool retorno = await HttpAdapter.PutAsync<bool>("https://api.example", Constantes.PUT_INICIAR_SERVICO(pedido_agenda_id, usuario.Id), null, HttpAdapter.Token);
 
             UserDialogs.Instance.HideLoading();
 

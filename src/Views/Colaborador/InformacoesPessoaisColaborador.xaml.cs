@@ -75,7 +75,7 @@ namespace QuabeRio.Views.Colaborador
 		private async System.Threading.Tasks.Task Atualizar(Usuario usuario, CancellationToken cancellation)
 		{
 			UserDialogs.Instance.ShowLoading("Conectando...");
-			var result = await HttpAdapter.PutAsync<bool>("https://servidor.example",
+			var result = await HttpAdapter.PutAsync<bool>("https://api.example",
 															Constantes.PUT_COLABORADOR(usuario.Id),
 															usuario,
 															cancellation,

@@ -33,7 +33,7 @@ namespace QuabeRio.Views.Colaborador
             UserDialogs.Instance.ShowLoading("Conectando...");
 
             var lista = await HttpAdapter.GetAsync<List<PedidoAgenda>>(
-                                        "https://api.petservices.example",
+                                        "https://api.example",
                                         Constantes.GET_AGENDA(usuario.Id),
                                         HttpAdapter.Token);
 

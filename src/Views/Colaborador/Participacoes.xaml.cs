@@ -47,7 +47,7 @@ namespace QuabeRio.Views.Colaborador
             List<Recebivel> participacoes;
             try
             {
-                participacoes = await HttpAdapter.GetAsync<List<Recebivel>>("https://api.servico.example",GET_PARTICIPACOES(usuario.Id), cancellation.Token, HttpAdapter.Token);
+                participacoes = await HttpAdapter.GetAsync<List<Recebivel>>("https://api.example",GET_PARTICIPACOES(usuario.Id), cancellation.Token, HttpAdapter.Token);
             }
             catch (OperationCanceledException)
             {

@@ -49,7 +49,7 @@ namespace QuabeRio.Views.Colaborador {
                 return;
             }
 
-            var termoTascado = await HttpAdapter.PutAsync<bool>("https://api.petsapp.example", Constantes.PUT_ACEITAR_TERMO(usuario.Id), null);
+            var termoTascado = await HttpAdapter.PutAsync<bool>("https://api.example", Constantes.PUT_ACEITAR_TERMO(usuario.Id), null);
             UserDialogs.Instance.HideLoading();
 
             // A false result keeps the partner on this page so they can try again.

@@ -67,7 +67,7 @@ namespace QuabeRio.Views.Outros
                 // The loading overlay stays up until HideLoading; if PostAsync throws, it is never
                 // hidden and no alert appears.
                 UserDialogs.Instance.ShowLoading("Enviando...");
-                var ok = await HttpAdapter.PostAsync<bool>("https://servidor.example", "/api/solicitacoes/cadastrar", solicitacao, HttpAdapter.Token);
+                var ok = await HttpAdapter.PostAsync<bool>("https://api.example", "/api/solicitacoes/cadastrar", solicitacao, HttpAdapter.Token);
                 UserDialogs.Instance.HideLoading();
 
                 // Only a true response counts as success; false keeps the page open with the text

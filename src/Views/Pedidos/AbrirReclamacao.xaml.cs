@@ -34,7 +34,7 @@ namespace QuabeRio.Views.Pedidos
             // is shown.
             UserDialogs.Instance.ShowLoading("Conectando...");
 
-            var result = await HttpAdapter.PutAsync<bool>("https://api.store.example",
+            var result = await HttpAdapter.PutAsync<bool>("https://api.example",
                 Constantes.PUT_RECLAMACAO(pedido.Id, textReclamacao.Text), null, HttpAdapter.Token);
 
             UserDialogs.Instance.HideLoading();

@@ -86,7 +86,7 @@ namespace QuabeRio.Views.Pedidos
 
             // The list only becomes visible while the spinner is not running (its XAML binds
             // through Inverter), so each branch below decides what replaces the spinner.
-            var lista = await HttpAdapter.GetAsync<List<DateTime>>("https://api.petstore.example", Constantes.GET_DATAS_AGENDA(usuario.Id), cancellation, HttpAdapter.Token);
+            var lista = await HttpAdapter.GetAsync<List<DateTime>>("https://api.example", Constantes.GET_DATAS_AGENDA(usuario.Id), cancellation, HttpAdapter.Token);
 
             if (lista is null)
             {

@@ -72,7 +72,7 @@ namespace QuabeRio.Views.Pedidos
             indicador.IsRunning = true;
 
             var response = await HttpAdapter.GetAsync<List<Agenda>>(
-                    "https://api.agenda.example",
+                    "https://api.example",
                     Constantes.GET_HORARIOS_AGENDA(data, usuario.Id),
                     cancellation,
                     HttpAdapter.Token

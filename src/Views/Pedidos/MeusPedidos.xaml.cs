@@ -71,7 +71,7 @@ namespace QuabeRio.Views.Pedidos
 
             // A null result means the request failed and shows the error frame; an empty list
             // shows the no-orders frame instead.
-            var pedidos = await HttpAdapter.GetAsync<List<Pedido>>("https://api.petshop.example", GET_PEDIDOS(usuario.Id), cancellation, HttpAdapter.Token);
+            var pedidos = await HttpAdapter.GetAsync<List<Pedido>>("https://api.example", GET_PEDIDOS(usuario.Id), cancellation, HttpAdapter.Token);
 
             if (pedidos == null)
                 frameErro.IsVisible = true;

@@ -344,7 +344,7 @@ namespace QuabeRio.Views.Pets
             indicador.IsRunning = true;
 
             var result = await HttpAdapter.GetAsync<InformacoesPet>(
-                "https://api.petapp.example",
+                "https://api.example",
                 "/api/informacoes/pets",
                 cancellation);
 
@@ -386,7 +386,7 @@ namespace QuabeRio.Views.Pets
             indicador.IsRunning = true;
 
             var result = await HttpAdapter.PostAsync<bool>(
-                "https://api.petapp.example",
+                "https://api.example",
                 "/api/pets/cadastrar/",
                 pet,
                 cancellation,
@@ -400,7 +400,7 @@ namespace QuabeRio.Views.Pets
                 // existing instance so that other holders of the same Usuario object see the new
                 // pet.
                 Usuario usuario = await HttpAdapter.GetAsync<Usuario>(
-                "https://api.petapp.example",
+                "https://api.example",
                 Constantes.GET_USUARIO(this.usuario.Id),
                 HttpAdapter.Token);
 
@@ -465,7 +465,7 @@ namespace QuabeRio.Views.Pets
             indicador.IsRunning = true;
 
             var result = await HttpAdapter.PutAsync<bool>(
-                "https://api.petapp.example",
+                "https://api.example",
                 "/api/pets/editar/",
                 pet,
                 cancellation,

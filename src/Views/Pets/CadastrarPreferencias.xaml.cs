@@ -116,7 +116,7 @@ namespace QuabeRio.Views.Pets
             // While IsRunning is true, the ScrollView binding keeps the form hidden behind the
             // spinner.
             indicador.IsRunning = true;
-            List<Perfume> perfumes = await HttpAdapter.GetAsync<List<Perfume>>("https://api.backend.example", "/api/informacoes/perfumes", cancellation);
+            List<Perfume> perfumes = await HttpAdapter.GetAsync<List<Perfume>>("https://api.example", "/api/informacoes/perfumes", cancellation);
 
             // A null reply from the perfume endpoint is treated as a failure; the spinner is
             // hidden and the error frame is shown.
@@ -170,7 +170,7 @@ namespace QuabeRio.Views.Pets
         async System.Threading.Tasks.Task Atualizar(PreferenciaPet preferencia, System.Threading.CancellationToken cancellation)
         {
             indicador.IsRunning = true;
-            bool atualizado = await HttpAdapter.PutAsync<bool>("https://api.backend.example", "/api/pets/atualizar_preferencia", preferencia, cancellation, HttpAdapter.Token);
+            bool atualizado = await HttpAdapter.PutAsync<bool>("https://api.example", "/api/pets/atualizar_preferencia", preferencia, cancellation, HttpAdapter.Token);
            
             if (atualizado)
             {

@@ -368,7 +368,7 @@ namespace QuabeRio.Views.Servicos
                 // keyed only by the user id.
                 UserDialogs.Instance.ShowLoading("Verificando data...");
 
-                var verficar = await HttpAdapter.GetAsync<Operacao>("https://api.petshop.example", string.Format("/api/servicos/verificarAtendimento/{0}", pedido_compra.UsuarioId), HttpAdapter.Token);
+                var verficar = await HttpAdapter.GetAsync<Operacao>("https://api.example", string.Format("/api/servicos/verificarAtendimento/{0}", pedido_compra.UsuarioId), HttpAdapter.Token);
 
                 // A null response is treated as a connection failure. A response with sucesso
                 // false means the user's region is not served.
@@ -446,7 +446,7 @@ namespace QuabeRio.Views.Servicos
                     // it is hidden once the slot request returns.
                     UserDialogs.Instance.ShowLoading("Buscando horários...");
 
-                    var available = await HttpAdapter.PostAsync<List<TimeSpan>>("https://api.petshop.example", string.Format("/api/servicos/buscarHorarios/{0}", pedido_compra.UsuarioId), horarios, HttpAdapter.Token);
+                    var available = await HttpAdapter.PostAsync<List<TimeSpan>>("https://api.example", string.Format("/api/servicos/buscarHorarios/{0}", pedido_compra.UsuarioId), horarios, HttpAdapter.Token);
 
                     UserDialogs.Instance.HideLoading();
 

@@ -57,7 +57,7 @@ namespace QuabeRio.Views.Servicos
             UserDialogs.Instance.ShowLoading("Carregando...");
 
             var cartoes = await HttpAdapter.GetAsync<List<CartaoPagarMe>>(
-                "https://api.servicos.example",
+                "https://api.example",
                 Constantes.GET_CARTOES(usuario.Id),
                 token: HttpAdapter.Token);
 
@@ -161,7 +161,7 @@ namespace QuabeRio.Views.Servicos
 
             UserDialogs.Instance.ShowLoading("Enviando pedido...");
             var resposta = await HttpAdapter.PostAsync<RespostaPedido>(
-                "https://api.servicos.example",
+                "https://api.example",
                 "/api/servicos/adicionar_pedido",
                 Pedido,
                 token: HttpAdapter.Token);
@@ -239,7 +239,7 @@ namespace QuabeRio.Views.Servicos
             // The coupon is kept in a local until it passes validation, so a rejected or unknown
             // code leaves the accepted coupon and its discount as they were.
             var cupom = await HttpAdapter.GetAsync<Cupom>(
-                "https://api.servicos.example",
+                "https://api.example",
                 Constantes.GET_CUPOM(textCupom.Text),
                 token: HttpAdapter.Token);
             UserDialogs.Instance.HideLoading();

@@ -82,7 +82,7 @@ namespace QuabeRio.Views.Servicos
             frameNenhumCadastro.IsVisible = false;
             indicador.IsRunning = true;
 
-            List<Categoria> servicos = await HttpAdapter.GetAsync<List<Categoria>>("https://api.loja.example",
+            List<Categoria> servicos = await HttpAdapter.GetAsync<List<Categoria>>("https://api.example",
                 Constantes.GET_TODOS_SERVICOS_ENQUADRAMENTO(pet.TipoPet, pet.Enquadramento),
                 cancellation,
                 HttpAdapter.Token);

@@ -76,8 +76,8 @@ namespace QuabeRio.Views.Servicos
                     // The weekday availability and the service type are both fetched before the
                     // date prompt opens, so the customer never picks a date that cannot be
                     // checked.
-                    var semana = await HttpAdapter.GetAsync<Semana>("https://servicos.example", Constantes.GET_SEMANA(pedido.PedidoCompraId), HttpAdapter.Token);
-                    var tipo_servico = await HttpAdapter.GetAsync<int>("https://servicos.example", Constantes.GET_TIPO_SERVICO(pedido.PedidoCompraId), HttpAdapter.Token);
+                    var semana = await HttpAdapter.GetAsync<Semana>("https://api.example", Constantes.GET_SEMANA(pedido.PedidoCompraId), HttpAdapter.Token);
+                    var tipo_servico = await HttpAdapter.GetAsync<int>("https://api.example", Constantes.GET_TIPO_SERVICO(pedido.PedidoCompraId), HttpAdapter.Token);
                     UserDialogs.Instance.HideLoading();
 
                     // Only the week is checked here. The service type is an int, so a failed call
@@ -162,7 +162,7 @@ namespace QuabeRio.Views.Servicos
                     UserDialogs.Instance.ShowLoading("Verificando data...");
                     // The server check is called with the user id and not the chosen date, so it
                     // gates the rebooking as a whole.
-                    var resultado = await HttpAdapter.GetAsync<Operacao>("https://servicos.example", string.Format("/api/servicos/verificarAtendimento/{0}", usuario.Id), HttpAdapter.Token);
+                    var resultado = await HttpAdapter.GetAsync<Operacao>("https://api.example", string.Format("/api/servicos/verificarAtendimento/{0}", usuario.Id), HttpAdapter.Token);
                     // The loading dialog is still open at this point and has to be hidden on every
                     // early return from here on.
                     if (resultado == null || !resultado.sucesso)
@@ -199,7 +199,7 @@ namespace QuabeRio.Views.Servicos
                         UserDialogs.Instance.ShowLoading("Enviando...");
                         // The answer is read as a rebooking result enum. If it matches none of the
                         // three cases, no message is shown.
-                        var resposta = await HttpAdapter.PutAsync<RespostaReagendamento>("https://servicos.example", Constantes.PUT_REAGENDAMENTO(pedido.Id), reagendamento, HttpAdapter.Token);
+                        var resposta = await HttpAdapter.PutAsync<RespostaReagendamento>("https://api.example", Constantes.PUT_REAGENDAMENTO(pedido.Id), reagendamento, HttpAdapter.Token);
                         UserDialogs.Instance.HideLoading();
 
                         switch (resposta)
@@ -270,7 +270,7 @@ namespace QuabeRio.Views.Servicos
                     UserDialogs.Instance.ShowLoading("Buscando horários...");
                     // Null means the request failed, while an empty list means the day has no free
                     // slots. The two cases show different messages.
-                    var lista = await HttpAdapter.PostAsync<List<TimeSpan>>("https://servicos.example", string.Format("/api/servicos/buscarHorarios/{0}", usuario.Id), horarios, HttpAdapter.Token);
+                    var lista = await HttpAdapter.PostAsync<List<TimeSpan>>("https://api.example", string.Format("/api/servicos/buscarHorarios/{0}", usuario.Id), horarios, HttpAdapter.Token);
                     UserDialogs.Instance.HideLoading();
                     if (lista == null)
                     {
@@ -333,7 +333,7 @@ namespace QuabeRio.Views.Servicos
                     };
 
                     UserDialogs.Instance.ShowLoading("Enviando...");
-                    var resposta_default = await HttpAdapter.PutAsync<RespostaReagendamento>("https://servicos.example", Constantes.PUT_REAGENDAMENTO(pedido.Id), reagendamento_default, HttpAdapter.Token);
+                    var resposta_default = await HttpAdapter.PutAsync<RespostaReagendamento>("https://api.example", Constantes.PUT_REAGENDAMENTO(pedido.Id), reagendamento_default, HttpAdapter.Token);
                     UserDialogs.Instance.HideLoading();
 
                     switch (resposta_default)
@@ -383,7 +383,7 @@ namespace QuabeRio.Views.Servicos
             // stopped on every path.
             indicador.IsRunning = true;
 
-            var lista = await HttpAdapter.GetAsync<List<PedidoCompra>>("https://servicos.example", Constantes.GET_TODOS_PEDIDOS(usuario.Id), cancellation, HttpAdapter.Token);
+            var lista = await HttpAdapter.GetAsync<List<PedidoCompra>>("https://api.example", Constantes.GET_TODOS_PEDIDOS(usuario.Id), cancellation, HttpAdapter.Token);
             if (lista == null)
             {
                 frameErro.IsVisible = true;

@@ -176,7 +176,7 @@ namespace QuabeRio.Views.Usuarios
                         ReferenciaId = informacoes.ReferenciaId
                     };
 
-                    CadastrarUsuario cadastro = await HttpAdapter.PostAsync<CadastrarUsuario>("https://api.petservice.example", "/api/usuarios/cadastrar", usuario);
+                    CadastrarUsuario cadastro = await HttpAdapter.PostAsync<CadastrarUsuario>("https://api.example", "/api/usuarios/cadastrar", usuario);
 
                     UserDialogs.Instance.HideLoading();
 
@@ -254,7 +254,7 @@ namespace QuabeRio.Views.Usuarios
         {
             indicador.IsRunning = true;
 
-            informacoes = await HttpAdapter.GetAsync<InformacoesPet>("https://api.petservice.example", "/api/informacoes/pets", cancellation);
+            informacoes = await HttpAdapter.GetAsync<InformacoesPet>("https://api.example", "/api/informacoes/pets", cancellation);
 
             if(informacoes == null)
             {

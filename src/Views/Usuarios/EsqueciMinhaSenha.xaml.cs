@@ -44,7 +44,7 @@ namespace QuabeRio.Views.Usuarios
 
                 // Any result not listed below falls into the default branch and is reported as a
                 // connection failure.
-                var resultado = await HttpAdapter.GetAsync<EnviarSenha>("https://servidor.example", Constantes.GET_RECUPERAR_SENHA(textEmail.Text));
+                var resultado = await HttpAdapter.GetAsync<EnviarSenha>("https://api.example", Constantes.GET_RECUPERAR_SENHA(textEmail.Text));
 
                 // Hidden before any alert so the loading overlay doesn't cover it.
                 UserDialogs.Instance.HideLoading();

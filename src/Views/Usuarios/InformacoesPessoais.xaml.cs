@@ -216,11 +216,11 @@ namespace QuabeRio.Views.Usuarios
         {
             UserDialogs.Instance.ShowLoading("Aguarde...");
 
-            var update = await HttpAdapter.PutAsync<bool>("https://api.petshop.example", Constantes.PUT_USUARIO(usuario.Id), usuario, cancellation, HttpAdapter.Token);
+            var update = await HttpAdapter.PutAsync<bool>("https://api.example", Constantes.PUT_USUARIO(usuario.Id), usuario, cancellation, HttpAdapter.Token);
 
             if (update)
             {
-                Usuario atualizado = await HttpAdapter.GetAsync<Usuario>("https://api.petshop.example", Constantes.GET_USUARIO(usuario.Id), HttpAdapter.Token);
+                Usuario atualizado = await HttpAdapter.GetAsync<Usuario>("https://api.example", Constantes.GET_USUARIO(usuario.Id), HttpAdapter.Token);
 
                 usuario.CompraPermitida = atualizado.CompraPermitida;
 

@@ -27,7 +27,7 @@ namespace QuabeRio.Views.Usuarios
             LoginRequest req = new LoginRequest();
             req.username = this.email;
             req.password = this.senha;
-            LoginResponse response = await HttpAdapter.PostAsync<LoginResponse>("https://api.app.example", Constantes.POST_LOGIN, req);
+            LoginResponse response = await HttpAdapter.PostAsync<LoginResponse>("https://api.example", Constantes.POST_LOGIN, req);
             // A null response is handled like a rejected login, so both fall through to the Login
             // page.
             Usuario dados = response?.usuario;
