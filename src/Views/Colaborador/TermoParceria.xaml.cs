@@ -49,11 +49,11 @@ namespace QuabeRio.Views.Colaborador {
                 return;
             }
 
-            var termoTascado = await HttpAdapter.PutAsync<bool>("https://api.example", Constantes.PUT_ACEITAR_TERMO(usuario.Id), null);
+            var termoAssinado = await HttpAdapter.PutAsync<bool>("https://api.example", Constantes.PUT_ACEITAR_TERMO(usuario.Id), null);
             UserDialogs.Instance.HideLoading();
 
             // A false result keeps the partner on this page so they can try again.
-            if (!termoTascado) {
+            if (!termoAssinado) {
                 await DisplayAlert(null, "Ocorreu um erro ao assinar o termo. Tente novamente mais tarde.", "OK");
 
                 return;

@@ -71,9 +71,9 @@ namespace QuabeRio.Views.Pedidos
                     // yet. Entries that are already rated are skipped.
                     var pedidosNaoAvaliados = pedidoCompra.PedidoAgenda.Where(x => x.SemAvaliacao).ToList();
 
-                    foreach (var pedidoNaoAvaliados in pedidosNaoAvaliados)
+                    foreach (var pedidoNaoAvaliado in pedidosNaoAvaliados)
                     {
-                        var popup = new PopupAvaliacao(pedidoNaoAvaliados);
+                        var popup = new PopupAvaliacao(pedidoNaoAvaliado);
 
                         await this.Navigation.PushPopupAsync(popup);
                     }

@@ -129,7 +129,7 @@ namespace QuabeRio.Views.Pets
             frameNenhumCadastro.IsVisible = false;
 
             indicador.IsRunning = true;
-            var item = await HttpAdapter.GetAsync<List<Pet>>(
+            var lista = await HttpAdapter.GetAsync<List<Pet>>(
                 "https://api.example", 
                 Constantes.GET_PETS(usuario.Id), 
                 cancellation, 
@@ -137,7 +137,7 @@ namespace QuabeRio.Views.Pets
 
             // The ObservableCollection constructor throws on a null list, so a null response lands
             // in OnAppearing's catch and shows frameErro; the null check below never runs.
-            pets = new ObservableCollection<Pet>(item);
+            pets = new ObservableCollection<Pet>(lista);
 
             if (pets == null)
             {

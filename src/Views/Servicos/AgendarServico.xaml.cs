@@ -368,13 +368,13 @@ namespace QuabeRio.Views.Servicos
                 // keyed only by the user id.
                 UserDialogs.Instance.ShowLoading("Verificando data...");
 
-                var verficar = await HttpAdapter.GetAsync<Operacao>("https://api.example", string.Format("/api/servicos/verificarAtendimento/{0}", pedido_compra.UsuarioId), HttpAdapter.Token);
+                var verificar = await HttpAdapter.GetAsync<Operacao>("https://api.example", string.Format("/api/servicos/verificarAtendimento/{0}", pedido_compra.UsuarioId), HttpAdapter.Token);
 
                 // A null response is treated as a connection failure. A response with sucesso
                 // false means the user's region is not served.
-                if (verficar != null)
+                if (verificar != null)
                 {
-                    if (!verficar.sucesso)
+                    if (!verificar.sucesso)
                     {
                         UserDialogs.Instance.HideLoading();
                         await DisplayAlert(null, "Este serviço não está disponível na sua região.", "OK");
@@ -526,10 +526,10 @@ namespace QuabeRio.Views.Servicos
             // 20 days, from the earliest to the latest.
             if (servico.Quantidade == 2)
             {
-                var agenda1 = pedido_compra.PedidoAgenda.Min(x => x.DataInicial);
-                var agenda2 = pedido_compra.PedidoAgenda.Max(x => x.DataInicial);
+                var primeira = pedido_compra.PedidoAgenda.Min(x => x.DataInicial);
+                var ultima = pedido_compra.PedidoAgenda.Max(x => x.DataInicial);
 
-                if (agenda2 - agenda1 > TimeSpan.FromDays(20))
+                if (ultima - primeira > TimeSpan.FromDays(20))
                 {
                     await DisplayAlert(null, "Para o pacote quinzenal os serviços devem ser agendados dentro de um período de 20 dias.", "OK");
                     return;
@@ -537,10 +537,10 @@ namespace QuabeRio.Views.Servicos
             }
             else if (servico.Quantidade == 4)
             {
-                var agenda1 = pedido_compra.PedidoAgenda.Min(x => x.DataInicial);
-                var agenda2 = pedido_compra.PedidoAgenda.Max(x => x.DataInicial);
+                var primeira = pedido_compra.PedidoAgenda.Min(x => x.DataInicial);
+                var ultima = pedido_compra.PedidoAgenda.Max(x => x.DataInicial);
 
-                if (agenda2 - agenda1 > TimeSpan.FromDays(40))
+                if (ultima - primeira > TimeSpan.FromDays(40))
                 {
                     await DisplayAlert(null, "Para o pacote mensal os serviços devem ser agendados dentro de um período de 40 dias.", "OK");
                     return;

@@ -349,30 +349,30 @@ namespace QuabeRio.Views.Servicos
             // example 180.00 offers 1x 180.00, 2x 90.00 and 3x 60.00.
             if (valorPagar < 100)
             {
-                var parecelas = new List<Parcela>
+                var parcelas = new List<Parcela>
                 {
                     new Parcela {Quantidade = 1, Texto = $"1x de R$ {valorPagar:#,##0.00}" },
                 };
-                pickerParcelas.ItemsSource = parecelas;
+                pickerParcelas.ItemsSource = parcelas;
             }
             else if (valorPagar < 150)
             {
-                var parecelas = new List<Parcela>
+                var parcelas = new List<Parcela>
                 {
                     new Parcela {Quantidade = 1, Texto = $"1x de R$ {valorPagar:#,##0.00}" },
                     new Parcela {Quantidade = 2, Texto = $"2x de R$ {valorPagar / 2:#,##0.00}" },
                 };
-                pickerParcelas.ItemsSource = parecelas;
+                pickerParcelas.ItemsSource = parcelas;
             }
             else
             {
-                var parecelas = new List<Parcela>
+                var parcelas = new List<Parcela>
                 {
                     new Parcela {Quantidade = 1, Texto = $"1x de R$ {valorPagar:#,##0.00}" },
                     new Parcela {Quantidade = 2, Texto = $"2x de R$ {valorPagar / 2:#,##0.00}" },
                     new Parcela {Quantidade = 3, Texto = $"3x de R$ {valorPagar / 3:#,##0.00}" }
                 };
-                pickerParcelas.ItemsSource = parecelas;
+                pickerParcelas.ItemsSource = parcelas;
             }
 
             // Every rebuild resets the selection to the single-instalment option, so a total

@@ -64,9 +64,9 @@ namespace QuabeRio.Views.Servicos
 
         async void OnItemTapped(object sender, ItemTappedEventArgs e)
         {
-            Categoria servico = e.Item as Categoria;
-            if (servico != null)
-                await Navigation.PushAsync(new ListarServicos(pet.Id, usuario, servico));
+            Categoria categoria = e.Item as Categoria;
+            if (categoria != null)
+                await Navigation.PushAsync(new ListarServicos(pet.Id, usuario, categoria));
         }
 
         async void ToolbarItem_Activated(object sender, EventArgs e)
@@ -82,19 +82,19 @@ namespace QuabeRio.Views.Servicos
             frameNenhumCadastro.IsVisible = false;
             indicador.IsRunning = true;
 
-            List<Categoria> servicos = await HttpAdapter.GetAsync<List<Categoria>>("https://api.example",
+            List<Categoria> categorias = await HttpAdapter.GetAsync<List<Categoria>>("https://api.example",
                 Constantes.GET_TODOS_SERVICOS_ENQUADRAMENTO(pet.TipoPet, pet.Enquadramento),
                 cancellation,
                 HttpAdapter.Token);
 
             // A null result is treated as a failed request; an empty list shows the no-services
             // notice instead.
-            if (servicos == null)
+            if (categorias == null)
                 frameErro.IsVisible = true;
-            else if (servicos.Count == 0)
+            else if (categorias.Count == 0)
                 frameNenhumCadastro.IsVisible = true;
             else
-                list.ItemsSource = servicos;
+                list.ItemsSource = categorias;
 
             // The list stays hidden while the indicator runs, because its visibility is bound to
             // the inverse of IsRunning.
