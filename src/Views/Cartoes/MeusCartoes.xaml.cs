@@ -59,8 +59,7 @@ namespace QuabeRio.Views.Cartoes
 
         async void ToolbarItem_Activated(object sender, System.EventArgs e)
         {
-            CadastrarCartao cadastrarCartao = new CadastrarCartao(usuario);
-            await Navigation.PushAsync(cadastrarCartao);
+            await Navigation.PushAsync(new CadastrarCartao(usuario));
         }
 
         /// <summary>

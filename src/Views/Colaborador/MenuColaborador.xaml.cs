@@ -55,11 +55,9 @@ namespace QuabeRio.Views.Colaborador
 
             if (data != null)
             {
-                var index = data.Id;
-
                 // Dispatch goes by Id, not by list position, so each case number must match an Id
                 // in the menu list; an Id with no case is ignored.
-                switch (index)
+                switch (data.Id)
                 {
                     case 0:
                         await Navigation.PushAsync(new ListarAgenda(usuario));

@@ -76,10 +76,9 @@ namespace QuabeRio.Views.Colaborador
 
         void OnItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var listView = (ListView)sender;
             // Clearing the selection lets the same row be tapped again and keeps it from staying
             // highlighted.
-            listView.SelectedItem = null;
+            ((ListView)sender).SelectedItem = null;
         }
 
         async void OnItemTapped(object sender, ItemTappedEventArgs e)

@@ -68,9 +68,7 @@ namespace QuabeRio.Views.Pedidos
 
         private async void OnItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var item = e.Item;
-
-            if (item is DateTime data)
+            if (e.Item is DateTime data)
             {
                 await Navigation.PushAsync(new HorarioCliente(usuario, data));
             }

@@ -73,9 +73,7 @@ namespace QuabeRio.Views.Pedidos
 
                     foreach (var pedidoNaoAvaliado in pedidosNaoAvaliados)
                     {
-                        var popup = new PopupAvaliacao(pedidoNaoAvaliado);
-
-                        await this.Navigation.PushPopupAsync(popup);
+                        await this.Navigation.PushPopupAsync(new PopupAvaliacao(pedidoNaoAvaliado));
                     }
                 }
             }

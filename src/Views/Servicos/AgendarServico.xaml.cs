@@ -289,9 +289,7 @@ namespace QuabeRio.Views.Servicos
 
         async void OnItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var o = e.Item;
-
-            if (o is PedidoAgenda agenda)
+            if (e.Item is PedidoAgenda agenda)
             {
                 // Data
 

@@ -212,8 +212,7 @@ namespace QuabeRio.Views.Servicos
         private async void Button_Delete(object sender, EventArgs e)
         {
             if (!(sender is Button button)) return;
-            var value = button.CommandParameter;
-            if (!(value is PedidoCompra item)) return;
+            if (!(button.CommandParameter is PedidoCompra item)) return;
 
             var exclusao = await DisplayAlert(null, "Excluir item?", "SIM", "NÃO");
             if (exclusao)

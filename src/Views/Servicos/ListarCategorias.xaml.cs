@@ -57,9 +57,8 @@ namespace QuabeRio.Views.Servicos
 
         void OnItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            ListView listView = (ListView)sender;
             // Clearing the selection lets the same row be tapped again and drops the highlight.
-            listView.SelectedItem = null;
+            ((ListView)sender).SelectedItem = null;
         }
 
         async void OnItemTapped(object sender, ItemTappedEventArgs e)

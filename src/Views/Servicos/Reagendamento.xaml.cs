@@ -67,9 +67,7 @@ namespace QuabeRio.Views.Servicos
             var button = sender as Button;
             if (button != null)
             {
-                object parameter = button.CommandParameter;
-
-                var pedido = parameter as PedidoAgenda;
+                var pedido = button.CommandParameter as PedidoAgenda;
                 if (pedido != null)
                 {
                     UserDialogs.Instance.ShowLoading("Buscando datas disponíveis...");
@@ -256,9 +254,6 @@ namespace QuabeRio.Views.Servicos
                                 continue;
                             }
 
-                            var inicial = agenda.Inicial.Value;
-                            var final = agenda.Final.Value;
-
                             horarios.Existentes.Add(new Horarios.HorariosExistentes
                             {
                                 Inicial = agenda.Inicial.Value.TotalMinutes,
@@ -396,7 +391,7 @@ namespace QuabeRio.Views.Servicos
             {
                 foreach (var pedido in lista)
                 {
-                    if (pedido.TipoServico == (byte)EServicos.HOTEL)
+                    if (pedido.TipoServico == (int)EServicos.HOTEL)
                     {
                         foreach (var item in pedido.PedidoAgenda)
                         {

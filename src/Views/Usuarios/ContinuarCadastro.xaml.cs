@@ -293,7 +293,7 @@ namespace QuabeRio.Views.Usuarios
                     Peso = pickerPeso.SelectedText,
                     Alergia = textAlergia.IsVisible ? textAlergia.Text : pickerAlergia.SelectedText,
                     Agressivo = checkPetAgressivo.Checked ? 1 : 0,
-                    Enquadramento = (string.IsNullOrEmpty((pickerRaca.SelectedItem as Raca).TamanhoPelo2) || (pickerRaca.SelectedItem as Raca).Enquadramento2.Equals(-1)) ? (int)(pickerRaca.SelectedItem as Raca).Enquadramento : (int)((dynamic)pickerTamanhoPelo.SelectedItem).enquadramento,
+                    Enquadramento = (string.IsNullOrEmpty((pickerRaca.SelectedItem as Raca).TamanhoPelo2) || (pickerRaca.SelectedItem as Raca).Enquadramento2.Equals(-1)) ? (pickerRaca.SelectedItem as Raca).Enquadramento : (int)((dynamic)pickerTamanhoPelo.SelectedItem).enquadramento,
                     ReferenciaId = usuario.ReferenciaId,
                     RacaId = (pickerRaca.SelectedItem as Raca).Id
                 });

@@ -93,9 +93,7 @@ namespace QuabeRio.Views.Usuarios
                 {
                     if (!(textNome.IsValid && textEmail.IsValid && textSenha.IsValid && textConfirmarSenha.IsValid) || textCep.Text.Length == 0)
                     {
-                        var empty_entry = "Este campo é obrigatório";
-
-                        textNome.AlertText = textEmail.AlertText = textSenha.AlertText = textConfirmarSenha.AlertText = textCep.AlertText = empty_entry;
+                        textNome.AlertText = textEmail.AlertText = textSenha.AlertText = textConfirmarSenha.AlertText = textCep.AlertText = "Este campo é obrigatório";
 
                         textNome.Validate();
                         textEmail.Validate();
@@ -133,9 +131,7 @@ namespace QuabeRio.Views.Usuarios
                         textEmail.Validate();
 
 
-                        var invalid_confirm = "As senhas não conferem";
-
-                        textSenha.AlertText = textConfirmarSenha.AlertText = invalid_confirm;
+                        textSenha.AlertText = textConfirmarSenha.AlertText = "As senhas não conferem";
                         textSenha.AlertIsVisible = textConfirmarSenha.AlertIsVisible = true;
 
                         return;

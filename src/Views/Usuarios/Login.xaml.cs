@@ -69,7 +69,6 @@ namespace QuabeRio.Views.Usuarios
                 Helpers.Settings.Email = loginReq.username;
                 Helpers.Settings.Senha = loginReq.password;
 
-                HttpAdapter.Token = response.token;
                 HttpAdapter.Token = "Bearer " + response.token;
                 HttpAdapter.HeaderTokenName = "Authorization";
 
