@@ -61,9 +61,9 @@ namespace QuabeRio.Models
         /// These derived flags raise no PropertyChanged themselves, so changing StatusPedido does
         /// not refresh their bindings.
         /// </summary>
-        public bool BotaoIniciar {get{ return StatusPedido == 0; } }
+        public bool BotaoIniciar {get{ return StatusPedido == Utils.StatusPedido.EmAberto; } }
 
-        public bool BotaoFinalizar { get { return StatusPedido == 1; } }
+        public bool BotaoFinalizar { get { return StatusPedido == Utils.StatusPedido.EmAndamento; } }
         public string DataServico { get; set; }
 
         public event PropertyChangedEventHandler PropertyChanged;

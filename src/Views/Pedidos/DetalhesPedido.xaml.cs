@@ -1,5 +1,6 @@
 using Jarvis.Connections.Http;
 using Jarvis.Utils;
+using QuabeRio.Enums;
 using QuabeRio.Models;
 using QuabeRio.Utils;
 using Rg.Plugins.Popup.Extensions;
@@ -117,7 +118,7 @@ namespace QuabeRio.Views.Pedidos
                     // Service type 3 shows only the day, e.g. "Data: 05/03/2024". Other types add
                     // the time, e.g. "Data: 05/03/2024 às 14:30". DataInicial must have a value,
                     // or .Value throws.
-                    if(pedido.TipoServico == 3)
+                    if(pedido.TipoServico == (int)EServicos.HOTEL)
                     {
                         foreach (var pedidoAgendamento in pedido.PedidoAgenda)
                         {

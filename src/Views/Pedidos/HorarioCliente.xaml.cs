@@ -1,4 +1,5 @@
 using Jarvis.Connections.Http;
+using QuabeRio.Enums;
 using QuabeRio.Models;
 using QuabeRio.Utils;
 using System;
@@ -109,7 +110,7 @@ namespace QuabeRio.Views.Pedidos
                 {
                     // Type 3 entries show only the service name, with no time, e.g. "Banho às
                     // 14:30" versus "Banho".
-                    if (Tipo == 3)
+                    if (Tipo == (int)EServicos.HOTEL)
                     {
                         return Servico;
                     }

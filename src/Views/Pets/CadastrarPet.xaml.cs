@@ -54,10 +54,10 @@ namespace QuabeRio.Views.Pets
                     // code, including the 3 used by the type picker, maps to "Outro".
                     switch (pet.TipoPet)
                     {
-                        case 0:
+                        case TipoPet.Gato:
                             pickerTipo.SelectedIndex = pickerTipo.Items.IndexOf("Gato");
                             break;
-                        case 1:
+                        case TipoPet.Cao:
                             pickerTipo.SelectedIndex = pickerTipo.Items.IndexOf("Cão");
                             break;
                         default:
@@ -240,7 +240,7 @@ namespace QuabeRio.Views.Pets
                 {
                     // Type 3 ("Outro") has no breeds as such, so the second picker asks for the
                     // species.
-                    if (item.tipo == 3)
+                    if (item.tipo == TipoPet.Outro)
                     {
                         pickerRaca.Title = "Espécie";
                     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Acr.UserDialogs;
 using Jarvis.Connections.Http;
+using QuabeRio.Enums;
 using QuabeRio.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -388,7 +389,7 @@ namespace QuabeRio.Views.Servicos
 
                 // Type 3 services have no time slots. They are always booked at 08:00 on the
                 // chosen day and cannot be booked for the current day.
-                if (servico.TipoServico == 3)
+                if (servico.TipoServico == (int)EServicos.HOTEL)
                 {
                     UserDialogs.Instance.HideLoading();
 

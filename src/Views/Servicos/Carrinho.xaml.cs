@@ -111,7 +111,7 @@ namespace QuabeRio.Views.Servicos
             // selection handler.
             if (!pickerPagamento.IsValid) return;
 
-            if (Pedido.TipoPagamento == 0)
+            if (Pedido.TipoPagamento == (int)TipoPagamento.Cartão)
             {
                 if (pickerParcelas.SelectedIndex == -1)
                 {
@@ -147,7 +147,7 @@ namespace QuabeRio.Views.Servicos
             Pedido.ReferenciaId = usuario.ReferenciaId;
             Pedido.UsuarioId = usuario.Id;
 
-            if (Pedido.TipoPagamento == 0)
+            if (Pedido.TipoPagamento == (int)TipoPagamento.Cartão)
             {
                 Pedido.CartaoPagarMeId = (pickerCartao.SelectedItem as CartaoPagarMe).Id;
                 Pedido.NumeroParcelas = (pickerParcelas.SelectedItem as Parcela).Quantidade;
@@ -179,7 +179,7 @@ namespace QuabeRio.Views.Servicos
                     await DisplayAlert(null, "Pagamento negado. Por favor, tente novamente.", "OK");
                     break;
                 case RespostaPedido.PAGO:
-                    if (Pedido.TipoPagamento == 0)
+                    if (Pedido.TipoPagamento == (int)TipoPagamento.Cartão)
                     {
                         await DisplayAlert(null, "Pagamento realizado com sucesso.", "OK");
                     }
@@ -284,12 +284,12 @@ namespace QuabeRio.Views.Servicos
                 // A coupon type other than 0 or 1 leaves the previous discount unchanged.
                 switch (cupom.TipoCupom)
                 {
-                    case 0: // Valor
+                    case TipoCupom.Real:
                         {
                             desconto = cupom.Desconto;
                             break;
                         }
-                    case 1: // Percentual
+                    case TipoCupom.Percentual:
                         {
                             // ExibeValores works the percentage out again on every change of the
                             // total; for example 10 percent of 250.00 gives 25.00, and 15.00 once
@@ -315,14 +315,14 @@ namespace QuabeRio.Views.Servicos
             // cash.
             if (picker.SelectedIndex == 0)
             {
-                Pedido.TipoPagamento = 0;
+                Pedido.TipoPagamento = (int)TipoPagamento.Cartão;
 
                 pickerCartao.IsVisible = true;
                 pickerParcelas.IsVisible = true;
             }
             else if (picker.SelectedIndex == 1)
             {
-                Pedido.TipoPagamento = 1;
+                Pedido.TipoPagamento = (int)TipoPagamento.Dinheiro;
 
                 pickerCartao.IsVisible = false;
                 pickerParcelas.IsVisible = false;
@@ -331,7 +331,7 @@ namespace QuabeRio.Views.Servicos
 
         private void ExibeValores()
         {
-            if (cupom?.TipoCupom == 1)
+            if (cupom?.TipoCupom == TipoCupom.Percentual)
                 desconto = (cupom.Desconto / 100) * CalculaValorTotal();
 
             // The payable amount is clamped at zero so a fixed-value coupon larger than the cart

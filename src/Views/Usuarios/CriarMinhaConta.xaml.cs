@@ -166,7 +166,7 @@ namespace QuabeRio.Views.Usuarios
                         Nome = textNome.Text,
                         Email = textEmail.Text.Trim(),
                         Senha = Encrypt.SHA1EncodeToUpper(textSenha.Text.Trim()),
-                        TipoConta = 0,
+                        TipoConta = Utils.TipoConta.Cliente,
                         Cep = textCep.Text.Trim(),
                         Telefone = textTelefone.Text.Trim(),
                         ReferenciaId = informacoes.ReferenciaId

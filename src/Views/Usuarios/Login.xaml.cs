@@ -53,7 +53,7 @@ namespace QuabeRio.Views.Usuarios
               // Retornar os dados do usuário
               Usuario u = response.usuario;
 
-            if (u.TipoConta == 0)
+            if (u.TipoConta == TipoConta.Cliente)
             {
                 Helpers.Settings.Email = loginReq.username;
                 Helpers.Settings.Senha = loginReq.password;
@@ -64,7 +64,7 @@ namespace QuabeRio.Views.Usuarios
                 // Página Principal normal
                 await Navigation.PushAsync(new MenuPrincipal(u));
             }
-            else if (u.TipoConta == 1)
+            else if (u.TipoConta == TipoConta.Colaborador)
             {
                 Helpers.Settings.Email = loginReq.username;
                 Helpers.Settings.Senha = loginReq.password;

@@ -33,7 +33,7 @@ namespace QuabeRio.Views.Usuarios
             Usuario dados = response?.usuario;
             if (dados != null)
             {
-                if (dados.TipoConta == 0)
+                if (dados.TipoConta == TipoConta.Cliente)
                 {
                     // The token is set before the push so the next page's requests carry the
                     // Authorization header.
@@ -41,7 +41,7 @@ namespace QuabeRio.Views.Usuarios
                     HttpAdapter.HeaderTokenName = "Authorization";
                     await Navigation.PushAsync(new MenuPrincipal(dados));
                 }
-                else if (dados.TipoConta == 1)
+                else if (dados.TipoConta == TipoConta.Colaborador)
                 {
                     HttpAdapter.Token = "Bearer " + response.token;
                     HttpAdapter.HeaderTokenName = "Authorization";
