@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Entrar no aplicativo e a conta do cliente (issue 5), pelo aparelho contra a Api.</summary>
+    /// <summary>Entrar no aplicativo e a conta do cliente, pelo aparelho contra a Api.</summary>
     public class ContaTests
     {
         [Fact]
